@@ -1,7 +1,6 @@
 namespace System.Drawing
 {
     using Android.Graphics;
-    using Color=Android.Graphics.Color;
     #region Brush
     /// <summary>
     /// Holds only a named color. applyToPaint writes that color onto an Android Paint at draw time.
@@ -38,26 +37,26 @@ namespace System.Drawing
         {
             switch (type) {
                 case Type.WhiteBrush:
-                    paint.Color = Color.White;
+                    paint.Color = Android.Graphics.Color.White;
                     break;
                 case Type.GreenBrush:
-                    paint.Color = Color.Green;
+                    paint.Color = Android.Graphics.Color.Green;
                     break;
                 case Type.BlackBrush:
-                    paint.Color = Color.Black;
+                    paint.Color = Android.Graphics.Color.Black;
                     break;
                 case Type.RedBrush:
-                    paint.Color = Color.Red;
+                    paint.Color = Android.Graphics.Color.Red;
                     break;
                 case Type.BlueBrush:
-                    paint.Color = Color.Blue;
+                    paint.Color = Android.Graphics.Color.Blue;
                     break;
                 // GoldenBrush is drawn with the platform's orange.
                 case Type.GoldenBrush:
-                    paint.Color = Color.Orange;
+                    paint.Color = Android.Graphics.Color.Orange;
                     break;
                 case Type.LightGray:
-                    paint.Color = Color.LightGray;
+                    paint.Color = Android.Graphics.Color.LightGray;
                     break;
             }
         }

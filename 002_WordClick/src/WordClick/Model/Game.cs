@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.IO;
-using WordClick;
+using StartLevel = WordClick.Model.WordClick.StartLevel;
 
 namespace WordClick.Model
 {

@@ -2122,15 +2122,15 @@ namespace WordClick.Model
             int wordLength = 0;
             foreach (Brick brick in selectedBricks)
             {
-                // Only Sequence bricks add letters. Other selected brick types are ignored, so the
+                // Only CHAR bricks add letters. Other selected brick types are ignored, so the
                 // word can be shorter than the selection.
-                wordLength += (brick.type == Brick.Type.Sequence ? 1 : 0);
+                wordLength += (brick.type == Brick.Type.CHAR ? 1 : 0);
             }
             char[] letters = new char[wordLength];
             int j = 0;
             foreach (Brick brick in selectedBricks)
             {
-                if (brick.type == Brick.Type.Sequence)
+                if (brick.type == Brick.Type.CHAR)
                     letters[j++] = char.ToLower(brick.getValue()[0]);
             }
             word = new string(letters);

@@ -1,0 +1,7 @@
+namespace System.Drawing
+{
+    public enum GraphicsUnit
+    {
+        Pixel
+    }
+}

@@ -1,0 +1,8 @@
+namespace System.Drawing.Imaging
+{
+    public enum PixelFormat
+    {
+        Format32bppArgb,
+        Format32bppRgb
+    }
+}

@@ -1,0 +1,8 @@
+namespace System.Drawing
+{
+    public enum StringAlignment
+    {
+        Near,
+        Center
+    }
+}
