@@ -158,7 +158,7 @@ namespace WordClickAndroid
 		public void onRegisterClicked(object o, EventArgs ea)
 		{
 			RelativeLayout.LayoutParams paramsA = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.FillParent, RelativeLayout.LayoutParams.FillParent);
-			paramsA.AddRule(LayoutRules.Below, MainActivity.AdViewId);
+			paramsA.AddRule(LayoutRules.Below, WcBaseActivity.AdViewId);
 
 
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.OS;
 using Android.Runtime;
@@ -53,7 +55,7 @@ namespace WordClickAndroid
 		public void createWebView(string url)
 		{
 			RelativeLayout.LayoutParams paramsA = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.FillParent, RelativeLayout.LayoutParams.FillParent);
-			paramsA.AddRule(LayoutRules.Below, MainActivity.AdViewId);
+			paramsA.AddRule(LayoutRules.Below, WcBaseActivity.AdViewId);
 
 			webViewM = new WebView(wcBaseActivityM);
 			webViewM.SetWebViewClient(new MyWebViewClient(wcBaseActivityM));
@@ -88,7 +90,7 @@ namespace WordClickAndroid
 
 				// The id is set after the view is added; pages placed below it are created later,
 				// when the id is already in place.
-				adViewM.Id = MainActivity.AdViewId;
+				adViewM.Id = WcBaseActivity.AdViewId;
 
 			}
 			catch (System.Exception)
@@ -99,9 +101,9 @@ namespace WordClickAndroid
 				adViewM = null;
 
 				RelativeLayout.LayoutParams paramsB = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.FillParent, 20);
-				paramsB.AddRule (LayoutRules.Below, MainActivity.MidViewId);
+				paramsB.AddRule (LayoutRules.Below, WcBaseActivity.MidViewId);
 				View dwBLine = new View (wcBaseActivityM);
-				dwBLine.Id = MainActivity.AdViewId;
+				dwBLine.Id = WcBaseActivity.AdViewId;
 				AddView (dwBLine, 0, paramsB);
 				dwBLine.BringToFront ();
 				dwBLine.SetBackgroundColor (Android.Graphics.Color.White);
@@ -120,7 +122,7 @@ namespace WordClickAndroid
 			if (settingsViewM == null)
 			{
 				RelativeLayout.LayoutParams paramsA = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.FillParent, RelativeLayout.LayoutParams.FillParent);
-				paramsA.AddRule(LayoutRules.Below, MainActivity.AdViewId);
+				paramsA.AddRule(LayoutRules.Below, WcBaseActivity.AdViewId);
 				settingsViewM = (SettingsView)this.wcBaseActivityM.LayoutInflater.Inflate (Resource.Layout.settings_view, this, false);
 				AddView (settingsViewM, 0, paramsA);
 
@@ -133,7 +135,7 @@ namespace WordClickAndroid
 			if (this.duelViewM == null)
 			{
 				RelativeLayout.LayoutParams paramsA = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.FillParent, RelativeLayout.LayoutParams.FillParent);
-				paramsA.AddRule(LayoutRules.Below, MainActivity.AdViewId);
+				paramsA.AddRule(LayoutRules.Below, WcBaseActivity.AdViewId);
 				this.duelViewM = (DuelView)wcBaseActivityM.LayoutInflater.Inflate (Resource.Layout.duel_view, this, false);
 				AddView (this.duelViewM, 0, paramsA);
 
@@ -211,7 +213,7 @@ namespace WordClickAndroid
 						if (wordClickM.gameType == WordClick.Model.WordClick.GameType.Online && logonViewM == null)
 						{
 							RelativeLayout.LayoutParams paramsA = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.FillParent, RelativeLayout.LayoutParams.FillParent);
-							paramsA.AddRule(LayoutRules.Below, MainActivity.AdViewId);
+							paramsA.AddRule(LayoutRules.Below, WcBaseActivity.AdViewId);
 							logonViewM = (LogonView)wcBaseActivityM.LayoutInflater.Inflate (Resource.Layout.logon_view, this, false);
 							AddView (logonViewM, 0, paramsA);
 
@@ -290,6 +292,31 @@ namespace WordClickAndroid
 		    }
 
 		    return true;
+		}
+
+		/// <summary>
+		/// Sizes the page's controls' text to the scene, as the game sizes its buttons. A list's null
+		/// entries are passed over, since a page's fields stay null until its first show.
+		/// </summary>
+		public void resizeCtrls(List<Spinner> spinners, List<EditText> editTexts, List<TextView> textViews, List<Button> btns, List<AutoCompleteTextView> autocompleteViews)
+		{
+			float emSize = wordClickM.getBtnEmSize(sceneRectM);
+			var views = new List<TextView>();
+			foreach (var list in new System.Collections.IEnumerable[] { editTexts, textViews, btns, autocompleteViews })
+			{
+				if (list != null)
+				{
+					views.AddRange(list.OfType<TextView>());
+				}
+			}
+			views.ForEach(x => x.SetTextSize(ComplexUnitType.Px, emSize));
+			if (spinners != null)
+			{
+				foreach (var adapter in spinners.Where(x => x != null).Select(x => x.Adapter).OfType<MyTextAdapter>())
+				{
+					adapter.setEmSize((int)emSize);
+				}
+			}
 		}
 
 		internal void deleteSettingsView()

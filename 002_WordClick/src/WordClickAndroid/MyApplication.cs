@@ -5,8 +5,6 @@ using PushSharp;
 using PushSharp.Client;
 using Android;
 using Android.Content;
-using PushSharp.Core;
-using WordClickAndroid.Models;
 using System.Runtime.CompilerServices;
 using Android.Util;
 namespace WordClickAndroid

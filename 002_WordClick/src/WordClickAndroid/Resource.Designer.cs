@@ -52,40 +52,40 @@ namespace WordClickAndroid {
 		public partial class Drawable {
 			
 			// aapt resource value: 0x7f020000
-			public const int button_green = 2130837504;
+			public const int green_button = 2130837504;
 			
 			// aapt resource value: 0x7f020001
-			public const int button_light_blue = 2130837505;
+			public const int lightblue_button = 2130837505;
 			
 			// aapt resource value: 0x7f020002
-			public const int button_light_grey = 2130837506;
+			public const int lightgrey_button = 2130837506;
 			
 			// aapt resource value: 0x7f020003
-			public const int button_light_red = 2130837507;
+			public const int lightred_button = 2130837507;
 			
 			// aapt resource value: 0x7f020004
-			public const int button_red = 2130837508;
+			public const int red_button = 2130837508;
 			
 			// aapt resource value: 0x7f020005
-			public const int button_yellow = 2130837509;
+			public const int yellow_button = 2130837509;
 			
 			// aapt resource value: 0x7f020006
-			public const int EjOrdLjud = 2130837510;
+			public const int no_word = 2130837510;
 			
 			// aapt resource value: 0x7f020007
-			public const int FanFare2 = 2130837511;
+			public const int fanfare = 2130837511;
 			
 			// aapt resource value: 0x7f020008
-			public const int game_pause = 2130837512;
+			public const int pause = 2130837512;
 			
 			// aapt resource value: 0x7f020009
-			public const int game_play = 2130837513;
+			public const int play = 2130837513;
 			
 			// aapt resource value: 0x7f02000a
 			public const int icon = 2130837514;
 			
 			// aapt resource value: 0x7f02000b
-			public const int OrdLjud = 2130837515;
+			public const int word = 2130837515;
 			
 			// aapt resource value: 0x7f02000c
 			public const int Simon_Background = 2130837516;
@@ -103,7 +103,7 @@ namespace WordClickAndroid {
 			public const int Simon_Popup_842x573 = 2130837520;
 			
 			// aapt resource value: 0x7f020011
-			public const int slutgongong = 2130837521;
+			public const int game_over = 2130837521;
 			
 			// aapt resource value: 0x7f020012
 			public const int sound_off = 2130837522;
@@ -115,7 +115,7 @@ namespace WordClickAndroid {
 			public const int stop = 2130837524;
 			
 			// aapt resource value: 0x7f020015
-			public const int WordClickBg = 2130837525;
+			public const int wordclick_title = 2130837525;
 			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -134,7 +134,7 @@ namespace WordClickAndroid {
 			public const int LogonView = 2131099657;
 			
 			// aapt resource value: 0x7f06000e
-			public const int MyTextAdapterText = 2131099662;
+			public const int label_my_text = 2131099662;
 			
 			// aapt resource value: 0x7f060019
 			public const int btnDuel = 2131099673;
@@ -155,40 +155,43 @@ namespace WordClickAndroid {
 			public const int lblDuel = 2131099672;
 			
 			// aapt resource value: 0x7f060001
-			public const int lblDuelEnabled = 2131099649;
+			public const int lDuelEnabled = 2131099649;
 			
 			// aapt resource value: 0x7f060007
-			public const int lblMessageButton = 2131099655;
+			public const int textDuelShareLink = 2131099655;
 			
 			// aapt resource value: 0x7f060005
-			public const int lblOpponent = 2131099653;
+			public const int lDuelOpponentName = 2131099653;
 			
 			// aapt resource value: 0x7f06000c
-			public const int lblPassword = 2131099660;
+			public const int label_password = 2131099660;
 			
 			// aapt resource value: 0x7f060003
-			public const int lblSpinMultiFinishScore = 2131099651;
+			public const int lDuelMultiFinishScore = 2131099651;
 			
 			// aapt resource value: 0x7f060012
 			public const int lblSpinStartLevel = 2131099666;
 			
 			// aapt resource value: 0x7f06000a
-			public const int lblUsername = 2131099658;
+			public const int label_username = 2131099658;
 			
 			// aapt resource value: 0x7f060006
-			public const int opponentsAutocomplete = 2131099654;
+			public const int autocompleteDuelOpponentName = 2131099654;
 			
 			// aapt resource value: 0x7f06000d
-			public const int password = 2131099661;
+			public const int edittext_password = 2131099661;
 			
 			// aapt resource value: 0x7f06000f
 			public const int playLocalDialog = 2131099663;
 			
 			// aapt resource value: 0x7f060008
-			public const int sendMessageButton = 2131099656;
+			public const int btnDuelShareLink = 2131099656;
 			
 			// aapt resource value: 0x7f060004
 			public const int spinMultiFinishScore = 2131099652;
+			
+			// aapt resource value: 0x7f06001a
+			public const int spinDuelMultiFinishScore = 2131099674;
 			
 			// aapt resource value: 0x7f060015
 			public const int spinOpponent = 2131099669;
@@ -203,7 +206,7 @@ namespace WordClickAndroid {
 			public const int twOpponent = 2131099668;
 			
 			// aapt resource value: 0x7f06000b
-			public const int username = 2131099659;
+			public const int edittext_username = 2131099659;
 			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -216,16 +219,16 @@ namespace WordClickAndroid {
 		public partial class Layout {
 			
 			// aapt resource value: 0x7f030000
-			public const int Duel = 2130903040;
+			public const int duel_view = 2130903040;
 			
 			// aapt resource value: 0x7f030001
-			public const int Logon = 2130903041;
+			public const int logon_view = 2130903041;
 			
 			// aapt resource value: 0x7f030002
-			public const int MyTextAdapter = 2130903042;
+			public const int my_text_list_view_entry = 2130903042;
 			
 			// aapt resource value: 0x7f030003
-			public const int Settings = 2130903043;
+			public const int settings_view = 2130903043;
 			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -7,7 +7,6 @@ using Android.Webkit;
 using PushSharp.Client;
 
 using WordClick.Model;
-using WordClickWP7;
 
 namespace WordClickAndroid
 {

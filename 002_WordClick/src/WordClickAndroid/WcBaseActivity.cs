@@ -12,7 +12,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AdMob.Ads;
+using Com.Google.Ads;
 using PushSharp.ClientSample.MonoForAndroid;
 using WordClick.Model;
 using WordClick.Shared;
@@ -30,6 +30,8 @@ namespace WordClickAndroid {
     public int FANFARE_ID, WORD_ID, NO_WORD_ID, END_SOUND_ID;
     public PushHandlerService myPushHandlerServiceM;
     public const string INTENT_FROM_PUSH_SERVICE_MESSAGE = "PushService.RECEIVE";
+    public const int AdViewId = 666;
+    public const int MidViewId = 667;
 
     public WordClick.Model.WordClick wordClick {
       get { return wordClickM; }
@@ -153,7 +155,7 @@ namespace WordClickAndroid {
         if (btnType == WordClick.Model.WordClick.BtnType.Invite) {
           mainViewM.duelViewM.onButtonInvite(null, null);
         }
-        if (btnType == WordClick.Model.WordClick.BtnType.Start) {
+        if (btnType == WordClick.Model.WordClick.BtnType.Play) {
           mainViewM.settingsViewM.onPlayButtonClicked(null, null);
         }
         if (btnType == WordClick.Model.WordClick.BtnType.Help) {

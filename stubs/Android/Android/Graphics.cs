@@ -116,3 +116,46 @@ namespace Android.Text
 {
     public class TextPaint : Android.Graphics.Paint { }
 }
+
+namespace Android.Graphics
+{
+    public static class BitmapFactory
+    {
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id)
+        {
+            return new Bitmap(SKBitmap.Decode(PhoneHost.Host.ResourceFile("drawable", id)));
+        }
+    }
+
+    /// <summary>The frames of an animated GIF.</summary>
+    public class Movie : Java.Lang.Object
+    {
+        SKCodec codecM;
+        int timeM;
+        public static Movie DecodeByteArray(byte[] data, int offset, int length)
+        {
+            return new Movie { codecM = SKCodec.Create(new SKMemoryStream(new System.ReadOnlySpan<byte>(data, offset, length).ToArray())) };
+        }
+        public int Duration() { int d = 0; foreach (var f in codecM.FrameInfo) d += f.Duration; return d; }
+        public int Width() { return codecM.Info.Width; }
+        public int Height() { return codecM.Info.Height; }
+        public bool SetTime(int relativeMilliseconds) { timeM = relativeMilliseconds; return true; }
+        public void Draw(Canvas canvas, float x, float y)
+        {
+            int frame = 0, t = 0;
+            var frames = codecM.FrameInfo;
+            while (frame < frames.Length - 1 && t + frames[frame].Duration <= timeM) t += frames[frame++].Duration;
+            using (var bitmap = new SKBitmap(codecM.Info.WithColorType(SKColorType.Bgra8888)))
+            {
+                codecM.GetPixels(bitmap.Info, bitmap.GetPixels(), new SKCodecOptions(frame));
+                canvas.sk.DrawBitmap(bitmap, x, y);
+            }
+        }
+        protected override void Dispose(bool disposing) { codecM?.Dispose(); codecM = null; base.Dispose(disposing); }
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    public class BitmapDrawable : Java.Lang.Object { }
+}
