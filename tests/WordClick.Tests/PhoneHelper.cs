@@ -61,5 +61,75 @@ namespace WordClick.Tests
         }
 
         public void Dispose() { phone.Command("quit"); }
+
+        public void Ui(Action action) { Host.Ui.Run(action); }
+
+        /// <summary>Touches the game surface at each point in turn, in one go on the UI thread.</summary>
+        public void Taps(IEnumerable<System.Drawing.Point> points)
+        {
+            Ui(() => { foreach (var p in points) Host.Root.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, p.X, p.Y)); });
+        }
+
+        /// <summary>"Play offline", then "Play!" on the settings page, after the given setup commands.</summary>
+        public void StartOfflineGame(params string[] setup)
+        {
+            Do("tap 240 675", "wait 400");
+            Do(setup);
+            Do("tap 240 675");
+            Until(() => Game.state == WordClick.Model.WordClick.State.RUNNING && Game.bricks.getMaxBricksInRow() >= 3);
+            Do("wait 300");
+        }
+
+        static readonly Dictionary<string, List<string>> words = new Dictionary<string, List<string>>();
+
+        static List<string> Words(string name)
+        {
+            if (!words.ContainsKey(name))
+                using (var reader = new StreamReader(new System.IO.Compression.GZipStream(File.OpenRead(Path.Combine(ModelHelper.AssetsDir, name + ".Dictionary.compr")), System.IO.Compression.CompressionMode.Decompress)))
+                    words[name] = reader.ReadToEnd().Split('\n').Skip(1).Where(w => w.Length >= 2 && w.Length <= 4).ToList();
+            return words[name];
+        }
+
+        /// <summary>Spells a word of the dictionary from the letter bricks shown, or a word that isn't one.</summary>
+        public string Spell(bool realWord)
+        {
+            string spelled = null;
+            Ui(() =>
+            {
+                var shown = Game.bricks.getAllBricks().Where(b => b.type == WordClick.Model.Brick.Type.CHAR && b.rect.Top + b.rect.Height / 2 > 70).ToList();
+                var candidates = realWord ? Words(Activity.settings.dictionaryName).OrderByDescending(w => w.Length) : new List<string> { "qx", "zq", "xq" }
+                    .Concat(shown.SelectMany(a => shown.Where(b => b != a).Select(b => (a.getValue() + b.getValue()).ToLower()))).Where(w => !Words("English").Contains(w) && !Words(Activity.settings.dictionaryName).Contains(w));
+                foreach (var word in candidates)
+                {
+                    var left = shown.ToList();
+                    var picked = new List<WordClick.Model.Brick>();
+                    foreach (var ch in word)
+                    {
+                        var brick = left.FirstOrDefault(b => b.getValue().ToLower() == ch.ToString());
+                        if (brick == null) break;
+                        picked.Add(brick);
+                        left.Remove(brick);
+                    }
+                    if (picked.Count == word.Length)
+                    {
+                        spelled = word;
+                        foreach (var b in picked) Host.Root.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, b.rect.Left + b.rect.Width / 2, b.rect.Top + b.rect.Height / 2));
+                        break;
+                    }
+                }
+            });
+            return spelled;
+        }
+
+        /// <summary>Runs the game's clock on in steps until the game is over (a column full at a row advance).</summary>
+        public void RunToGameOver()
+        {
+            Ui(() =>
+            {
+                var t = DateTime.Now;
+                for (int i = 1; i < 200 && Game.state == WordClick.Model.WordClick.State.RUNNING; i++) Game.onTimer(t.AddSeconds(i * 0.5));
+            });
+            Assert.Equal(WordClick.Model.WordClick.State.FINISHED, Game.state);
+        }
     }
 }

@@ -55,6 +55,11 @@ namespace WordClickAndroid {
       base.OnDestroy();
     }
 
+    protected override void OnPause() {
+      base.OnPause();
+      wordClickM.onPause(System.DateTime.Now);
+    }
+
     private MyApplication GetMyApplication() {
       return (MyApplication)Application;
     }
