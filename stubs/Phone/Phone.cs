@@ -71,7 +71,7 @@ namespace Phone
                 switch (words[0])
                 {
                     case "tap":
-                        Host.Ui.Run(() => Host.Root?.OnTouchEvent(new MotionEvent(MotionEventActions.Down, int.Parse(words[1]), int.Parse(words[2]))));
+                        Host.Ui.Run(() => Host.Content?.OnTouchEvent(new MotionEvent(MotionEventActions.Down, int.Parse(words[1]), int.Parse(words[2]))));
                         break;
                     case "click":
                         Host.Ui.Run(() =>

@@ -22,9 +22,13 @@ namespace WordClick.Tests
                 .ToArray();
         }
 
-        public static System.Drawing.Image Blank(int w = 64, int h = 64)
+        public static System.Drawing.Image Blank(int w = 64, int h = 64, int argb = 0)
         {
-            return new System.Drawing.Image(Android.Graphics.Bitmap.CreateBitmap(w, h, Android.Graphics.Bitmap.Config.Argb8888));
+            var bitmap = Android.Graphics.Bitmap.CreateBitmap(w, h, Android.Graphics.Bitmap.Config.Argb8888);
+            using (var canvas = new Android.Graphics.Canvas(bitmap))
+            using (var paint = new Android.Graphics.Paint { Color = new Android.Graphics.Color(argb) })
+                canvas.DrawRect(new Android.Graphics.Rect(0, 0, w, h), paint);
+            return new System.Drawing.Image(bitmap);
         }
 
         public static Settings NewSettings(int highScore = 0, int timesLeftToRate = 10)
@@ -40,7 +44,7 @@ namespace WordClick.Tests
             wc.soundOnImage = Blank(); wc.soundOffImage = Blank(); wc.gamePauseImage = Blank(); wc.gamePlayImage = Blank();
             WcMsgBoxMgr.s_stopImageM = Blank();
             wc.bricks.greenButton = Blank(); wc.bricks.lightBlueButton = Blank(); wc.bricks.lightGreyButton = Blank();
-            wc.bricks.lightRedButton = Blank(); wc.bricks.redButton = Blank(); wc.bricks.yellowButton = Blank();
+            wc.bricks.lightRedButton = Blank(); wc.bricks.redButton = Blank(argb: unchecked((int)0xffdc143c)); wc.bricks.yellowButton = Blank();
             wc.msgBoxMgr.showCtrlsSubmitterM += show => { };
             wc.playSoundsSubmitterM += id => sounds.Add(id);
             return wc;

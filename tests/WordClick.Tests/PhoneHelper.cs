@@ -64,12 +64,6 @@ namespace WordClick.Tests
 
         public void Ui(Action action) { Host.Ui.Run(action); }
 
-        /// <summary>Touches the game surface at each point in turn, in one go on the UI thread.</summary>
-        public void Taps(IEnumerable<System.Drawing.Point> points)
-        {
-            Ui(() => { foreach (var p in points) Host.Root.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, p.X, p.Y)); });
-        }
-
         /// <summary>"Play offline", then "Play!" on the settings page, after the given setup commands.</summary>
         public void StartOfflineGame(params string[] setup)
         {
@@ -90,33 +84,40 @@ namespace WordClick.Tests
             return words[name];
         }
 
+        /// <summary>Bricks shown below the hidden top strip that spell a word of the dictionary, or a word that isn't one.</summary>
+        public static List<WordClick.Model.Brick> FindWord(WordClick.Model.WordClick game, string dictionaryName, bool realWord, out string spelled)
+        {
+            spelled = null;
+            var shown = game.bricks.getAllBricks().Where(b => b.type == WordClick.Model.Brick.Type.CHAR && b.rect.Top + b.rect.Height / 2 > 70).ToList();
+            var candidates = realWord ? Words(dictionaryName).OrderByDescending(w => w.Length) : new List<string> { "qx", "zq", "xq" }
+                .Concat(shown.SelectMany(a => shown.Where(b => b != a).Select(b => (a.getValue() + b.getValue()).ToLower()))).Where(w => !Words("English").Contains(w) && !Words(dictionaryName).Contains(w));
+            foreach (var word in candidates)
+            {
+                var left = shown.ToList();
+                var picked = new List<WordClick.Model.Brick>();
+                foreach (var ch in word)
+                {
+                    var brick = left.FirstOrDefault(b => b.getValue().ToLower() == ch.ToString());
+                    if (brick == null) break;
+                    picked.Add(brick);
+                    left.Remove(brick);
+                }
+                if (picked.Count == word.Length) { spelled = word; return picked; }
+            }
+            return null;
+        }
+
+        public static System.Drawing.Point Center(WordClick.Model.Brick b) { return ModelHelper.Center(b.rect); }
+
         /// <summary>Spells a word of the dictionary from the letter bricks shown, or a word that isn't one.</summary>
         public string Spell(bool realWord)
         {
             string spelled = null;
             Ui(() =>
             {
-                var shown = Game.bricks.getAllBricks().Where(b => b.type == WordClick.Model.Brick.Type.CHAR && b.rect.Top + b.rect.Height / 2 > 70).ToList();
-                var candidates = realWord ? Words(Activity.settings.dictionaryName).OrderByDescending(w => w.Length) : new List<string> { "qx", "zq", "xq" }
-                    .Concat(shown.SelectMany(a => shown.Where(b => b != a).Select(b => (a.getValue() + b.getValue()).ToLower()))).Where(w => !Words("English").Contains(w) && !Words(Activity.settings.dictionaryName).Contains(w));
-                foreach (var word in candidates)
-                {
-                    var left = shown.ToList();
-                    var picked = new List<WordClick.Model.Brick>();
-                    foreach (var ch in word)
-                    {
-                        var brick = left.FirstOrDefault(b => b.getValue().ToLower() == ch.ToString());
-                        if (brick == null) break;
-                        picked.Add(brick);
-                        left.Remove(brick);
-                    }
-                    if (picked.Count == word.Length)
-                    {
-                        spelled = word;
-                        foreach (var b in picked) Host.Root.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, b.rect.Left + b.rect.Width / 2, b.rect.Top + b.rect.Height / 2));
-                        break;
-                    }
-                }
+                var picked = FindWord(Game, Activity.settings.dictionaryName, realWord, out spelled);
+                if (picked != null)
+                    foreach (var p in picked.Select(Center)) Host.Content.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, p.X, p.Y));
             });
             return spelled;
         }

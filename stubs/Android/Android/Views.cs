@@ -162,6 +162,17 @@ namespace Android.Views
         internal override int measureHeight(int parentHeight) { return children.Where(c => c.Visibility != ViewStates.Gone).Sum(c => c.measureHeight(parentHeight)); }
     }
 
+    /// <summary>The window's decor: each child fills it.</summary>
+    class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context) { }
+        internal override void layout(int left, int top, int width, int height)
+        {
+            base.layout(left, top, width, height);
+            foreach (var child in children) child.layout(0, 0, width, height);
+        }
+    }
+
     public class LayoutInflater : Java.Lang.Object
     {
         readonly Context contextM;

@@ -140,22 +140,28 @@ namespace Android.Widget
 
     public class Spinner : AdapterView
     {
-        int selectionM;
+        int selectionM, reportedM = -1;
         View convertViewM;
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public BaseAdapter Adapter { get; set; }
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
         public int SelectedItemPosition { get { return Adapter == null || Adapter.Count == 0 ? -1 : Math.Min(selectionM, Adapter.Count - 1); } }
-        public void SetSelection(int position)
+        public void SetSelection(int position) { selectionM = position; Host.RequestLayout(); }
+
+        /// <summary>As Android does, a selection that changed since the last layout is reported after it.</summary>
+        internal override void layout(int left, int top, int width, int height)
         {
-            bool changed = position != selectionM;
-            selectionM = position;
-            Host.Invalidate();
-            if (changed) Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position)));
+            base.layout(left, top, width, height);
+            int position = SelectedItemPosition;
+            if (position == reportedM) return;
+            reportedM = position;
+            if (position >= 0) Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position)));
         }
+
         internal void select(int position)
         {
-            selectionM = position;
+            selectionM = reportedM = position;
+            Host.Invalidate();
             ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position));
         }
         internal string selectedText()

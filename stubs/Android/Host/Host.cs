@@ -31,7 +31,9 @@ namespace PhoneHost
         public static Application App;
         public static Activity Activity;
         public static int Width = 480, Height = 800;
+        /// <summary>The window's decor view, whose child is the activity's content view.</summary>
         public static View Root;
+        public static View Content;
         static volatile bool dirtyM, layoutM;
         static SKBitmap frameM;
         static readonly HashSet<View> attached = new HashSet<View>();
@@ -109,7 +111,14 @@ namespace PhoneHost
 
         public static void SetContentView(View view)
         {
-            Root = view;
+            Content = view;
+            Root = null;
+            if (view != null)
+            {
+                var decor = new FrameLayout(view.Context);
+                decor.AddView(view, 0, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.FillParent, ViewGroup.LayoutParams.FillParent));
+                Root = decor;
+            }
             attached.Clear();
             RequestLayout();
         }

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using WordClick.Model;
+using Xunit;
+using WC = WordClick.Model.WordClick;
+using static WordClick.Tests.ModelHelper;
+
+namespace WordClick.Tests
+{
+    /// <summary>Two players' games, as two phones join them, talking through the game server stand-in.</summary>
+    public class DuelTests
+    {
+        sealed class Player : IDisposable
+        {
+            public readonly WC Game;
+            public readonly List<WC.SoundIds> Sounds = new List<WC.SoundIds>();
+
+            public Player(string user, string opponent)
+            {
+                var settings = new Settings(user, user + "pass", opponent, 0, 0, "http://word-game.example/", "English", true,
+                    WC.StartLevel.Medium, 10, 1, false);
+                Game = NewGame(settings, Sounds);
+                Game.changeToStateSetupGameLogon(WC.GameType.Online);
+                Game.changeToStateSetup();
+                Assert.True(Game.logonAndStartMsgHandler());
+                Game.changeToStateRunning();
+            }
+
+            public void Tick(DateTime now) { Game.onTimer(now); Render(Game, now); }
+            public string Box() { lock (WcMsgBoxMgr.s_lock) return Game.msgBoxMgr.wcMsgBoxes.FirstOrDefault()?.message ?? ""; }
+            public HashSet<int> Ids() { lock (Game) return new HashSet<int>(Game.bricks.getAllBricks().Select(b => b.id)); }
+            public void Dispose() { Game.Dispose(); }
+        }
+
+        static void Until(Player a, Player b, Func<bool> condition)
+        {
+            var end = DateTime.Now.AddSeconds(20);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                a.Tick(DateTime.Now);
+                b.Tick(DateTime.Now);
+                Thread.Sleep(50);
+            }
+        }
+
+        [Fact]
+        public void DuelPairsSharesRowsSelectionsWordsLevelsAndEnds()
+        {
+            using (var server = new ServerRun())
+            using (var ann = new Player("ann", "bob"))
+            using (var bob = new Player("bob", "ann"))
+            {
+                Until(ann, bob, () => ann.Game.state == WC.State.RUNNING && bob.Game.state == WC.State.RUNNING);
+                Assert.Contains(WC.SoundIds.WORD_ID, ann.Sounds);
+                Assert.Contains(WC.SoundIds.WORD_ID, bob.Sounds);
+                Until(ann, bob, () => ann.Ids().Count >= 15 && ann.Ids().SetEquals(bob.Ids()));
+
+                // A brick bob selects shows half red on ann's side.
+                Until(ann, bob, () => bob.Game.bricks.getAllBricks().Any(x => x.rect.Top > 100));
+                Brick selected;
+                lock (bob.Game) selected = bob.Game.bricks.getAllBricks().First(x => x.rect.Top > 100);
+                bob.Game.onTouch(Scene, PhoneRun.Center(selected), DateTime.Now);
+                Until(ann, bob, () =>
+                {
+                    using (var bmp = new System.Drawing.Bitmap(480, 800))
+                    {
+                        Brick mine;
+                        lock (ann.Game)
+                        {
+                            using (var gr = System.Drawing.Graphics.FromImage(bmp))
+                                ann.Game.render(gr, Scene, DateTime.Now);
+                            mine = ann.Game.bricks.getAllBricks().First(x => x.id == selected.id);
+                        }
+                        var pixel = new int[1];
+                        bmp.androidBitmap.GetPixels(pixel, 0, 1, (int)mine.rect.Left + 4, (int)(mine.rect.Top + mine.rect.Height - 6), 1, 1);
+                        return (pixel[0] & 0xffffff) == 0xdc143c;
+                    }
+                });
+
+                // A word ann takes goes from both boards, and bob's count of her score follows.
+                string word = null;
+                List<Brick> picked = null;
+                Until(ann, bob, () => { lock (ann.Game) picked = PhoneRun.FindWord(ann.Game, "English", true, out word); return picked != null && word.Length >= 2; });
+                foreach (var brick in picked) ann.Game.onTouch(Scene, PhoneRun.Center(brick), DateTime.Now);
+                ann.Game.onTouch(Scene, Center(ann.Game.getBtnRect(Scene, 0)), DateTime.Now);
+                Assert.StartsWith("Word:\"" + word + "\"", ann.Game.getStatusMessage().getStatusMessage());
+                var score = ann.Game.getStatusMessage().getStatusMessage().Split(':').Last();
+                Until(ann, bob, () => !picked.Any(p => bob.Ids().Contains(p.id)));
+
+                // The level's end reaches both.
+                ann.Game.onTimer(DateTime.Now.AddSeconds(61));
+                Until(ann, bob, () => bob.Game.state == WC.State.RUNNING_LEVEL_FINISHED && bob.Box().Contains("Opponent score: " + score));
+                Assert.Equal(WC.State.RUNNING_LEVEL_FINISHED, ann.Game.state);
+
+                // Past the finish score (1 here) the game ends for both at the next level's first row.
+                Until(ann, bob, () => ann.Game.state == WC.State.FINISHED && bob.Game.state == WC.State.FINISHED);
+                Until(ann, bob, () => ann.Box().Contains("You won!") && bob.Box().Contains("You lost!"));
+                Assert.True(server.Has("finished: game 1 ann " + score + ", bob 0"));
+            }
+        }
+
+        [Fact]
+        public void DuelWithAnyoneIsCanceledForBothByOne()
+        {
+            using (var server = new ServerRun())
+            using (var ann = new Player("ann", "--ANYONE--"))
+            using (var bob = new Player("bob", "ann"))
+            {
+                Until(ann, bob, () => ann.Game.state == WC.State.RUNNING && bob.Game.state == WC.State.RUNNING);
+                bob.Game.changeToStateCanceled("", false);
+                Until(ann, bob, () => ann.Game.state == WC.State.CANCELED);
+                Assert.StartsWith("Game was canceled!\r\n \r\nGame was canceled\r\nby opponent.", ann.Box());
+            }
+        }
+    }
+}
