@@ -131,6 +131,8 @@ namespace WordClickAndroid {
       SetContentView(mainViewM);
       mainViewM.addAdView();
 
+      PushSharp.Client.PushClient.Register(this, PushHandlerBroadcastReceiver.SENDER_IDS);
+
     }
 
     public void showShareDialog(string title, string content) {
