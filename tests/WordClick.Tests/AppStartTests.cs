@@ -19,6 +19,7 @@ namespace WordClick.Tests
                 {
                     Assert.Equal(new SKColor(0xC0, 0xC0, 0xC0), bitmap.GetPixel(300, 10));  // the banner, above the game
                     Assert.Equal(new SKColor(60, 180, 75), bitmap.GetPixel(30, 660));        // "Play offline"
+                    Assert.NotEqual(new SKColor(60, 180, 75), bitmap.GetPixel(30, 636));     // the scene starts below the banner
                 }
                 Assert.Contains("AdView #666 visible", run.Views());
                 Assert.True(run.Has("ad: banner 320x50 loaded"));
