@@ -104,7 +104,7 @@ namespace Android.Views
                 using (var font = new SKFont(SKTypeface.Default, Math.Max(10, Math.Min(textSize(), heightM * 0.7f))))
                 {
                     float y = (heightM - font.Metrics.Ascent - font.Metrics.Descent) / 2;
-                    foreach (var line in text.Split('\n').Take(Math.Max(1, (int)(heightM / font.Spacing))))
+                    foreach (var line in wrap(text, font, widthM - 12).Take(Math.Max(1, (int)(heightM / font.Spacing))))
                     {
                         sk.DrawText(line, 6, text.Contains('\n') ? font.Spacing : y, SKTextAlign.Left, font, p);
                         sk.Translate(0, font.Spacing);
@@ -115,6 +115,20 @@ namespace Android.Views
             sk.Restore();
         }
         internal virtual float textSize() { return 20; }
+
+        static IEnumerable<string> wrap(string text, SKFont font, float width)
+        {
+            foreach (var paragraph in text.Split('\n'))
+            {
+                var line = "";
+                foreach (var word in paragraph.Split(' '))
+                {
+                    if (line.Length > 0 && font.MeasureText(line + " " + word) > width) { yield return line; line = word; }
+                    else line = line.Length == 0 ? word : line + " " + word;
+                }
+                yield return line;
+            }
+        }
 
         internal virtual string describe()
         {

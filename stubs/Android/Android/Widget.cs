@@ -265,7 +265,7 @@ namespace Android.Webkit
         static string pageText(string html)
         {
             var body = Regex.Replace(html, "<(script|style|head)[^>]*>.*?</\\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-            body = Regex.Replace(body, "<(br|/p|/h\\d|/li|/tr|/div)[^>]*>", "\n", RegexOptions.IgnoreCase);
+            body = Regex.Replace(Regex.Replace(body, "\\s+", " "), "<(br|/p|/h\\d|/li|/tr|/div)[^>]*>", "\n", RegexOptions.IgnoreCase);
             body = System.Net.WebUtility.HtmlDecode(Regex.Replace(body, "<[^>]+>", ""));
             return string.Join("\n", body.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
         }
