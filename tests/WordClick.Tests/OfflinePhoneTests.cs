@@ -31,14 +31,14 @@ namespace WordClick.Tests
                 Assert.True(run.Has("sound: word.wav"));
                 Assert.True(run.Game.bricks.getAllBricks().Count <= before - word.Length + 5);
 
+                Assert.NotNull(run.Spell(false));
+                run.Do("tap 240 675");
+                Assert.True(run.Has("sound: no_word.wav"));
+                Assert.Empty(run.Game.bricks.getSelectedBricks(Brick.Selector.Me));
+
                 run.Do("size 800 480", "wait 300", "shot " + Path.Combine(run.Data, "land.png"));
                 using (var bitmap = SKBitmap.Decode(Path.Combine(run.Data, "land.png")))
                     Assert.Contains(Enumerable.Range(600, 180), x => bitmap.GetPixel(x, 97).Red < 100);  // the word list at the right
-
-                Assert.NotNull(run.Spell(false));
-                run.Do("tap 200 410");
-                Assert.True(run.Has("sound: no_word.wav"));
-                Assert.Empty(run.Game.bricks.getSelectedBricks(Brick.Selector.Me));
             }
         }
 
@@ -52,7 +52,8 @@ namespace WordClick.Tests
                 Assert.Equal(State.RUNNING_LEVEL_FINISHED, run.Game.state);
                 run.Do("wait 300");
                 Assert.StartsWith("Level 1 finished!", run.Game.msgBoxMgr.wcMsgBoxes.First().message);
-                run.Do("wait 1700", "tap 240 460", "wait 300");
+                run.TapBox();
+                run.Do("wait 300");
                 Assert.Equal(State.RUNNING, run.Game.state);
                 Assert.Contains("Level: 2", run.Game.getStatusMessage().getStatusMessage());
 
@@ -61,7 +62,7 @@ namespace WordClick.Tests
                 Assert.StartsWith("Game over!", run.Game.msgBoxMgr.wcMsgBoxes.First().message);
                 run.Do("tap 240 675");
                 Assert.True(run.Has("intent: android.intent.action.CHOOSER TITLE=Share WordCliq result [android.intent.action.SEND text/plain TEXT=WordCliq - English - Medium"));
-                run.Do("wait 1700", "tap 240 460");
+                run.TapBox();
                 Assert.Equal(State.IDLE, run.Game.state);
                 run.Do("tap 240 675");
                 Assert.Equal(State.RUNNING, run.Game.state);
@@ -92,8 +93,9 @@ namespace WordClick.Tests
                 run.Do("tap 449 758");
                 Assert.Equal(State.RUNNING_PAUSED, run.Game.state);
 
-                run.Ui(() => { run.Game.changeToStateCanceled("", false); run.Game.changeToStateIdle(); });
-                run.Do("wait 1700", "tap 240 460", "tap 240 675");
+                run.Do("key back");
+                run.TapBox();
+                run.Do("tap 240 675");
                 Assert.Equal(State.RUNNING, run.Game.state);
                 run.Do("pause");
                 Assert.Equal(State.RUNNING_PAUSED, run.Game.state);
@@ -129,7 +131,7 @@ namespace WordClick.Tests
                 run.Do("key back");
                 Assert.Equal(State.CANCELED, run.Game.state);
                 Assert.StartsWith("Game was canceled!", run.Game.msgBoxMgr.wcMsgBoxes.First().message);
-                run.Do("wait 1700", "tap 240 460");
+                run.TapBox();
                 Assert.Equal(State.IDLE, run.Game.state);
                 run.Do("key back", "wait 400");
                 Assert.Equal(State.SETUP_GAME, run.Game.state);
@@ -143,9 +145,10 @@ namespace WordClick.Tests
             using (var run = new PhoneRun(prefs: p => p.PutInt("timesLeftToRate", 1)))
             {
                 run.StartOfflineGame();
-                run.Do("key back", "wait 1700", "tap 240 460");
+                run.Do("key back");
+                run.TapBox();
                 Assert.StartsWith("Please take a moment", run.Game.msgBoxMgr.wcMsgBoxes.First().message);
-                run.Do("wait 1700", "tap 240 460");
+                run.TapBox();
                 Assert.True(run.Has("intent: android.intent.action.VIEW market://details?id=com.example.wordgame.free"));
                 Assert.Equal(-1, run.Activity.settings.timesLeftToRate);
                 run.Do("key back");

@@ -20,7 +20,8 @@ namespace WordClick.Tests
                 LogonPage(run, "ann", "wrong");
                 PhoneRun.Until(() => run.Game.msgBoxMgr.wcMsgBoxes.Any());
                 Assert.StartsWith("Login failed!\r\n \r\nThe user name or\r\npassword provided is\r\nincorrect", run.Game.msgBoxMgr.wcMsgBoxes.First().message);
-                run.Do("wait 1700", "tap 240 460", "type edittext_password annpass", "tap 240 675");
+                run.TapBox();
+                run.Do("type edittext_password annpass", "tap 240 675");
                 PhoneRun.Until(() => run.Views().Contains("\"Refresh opponents\""));
                 Assert.Equal("annpass", run.Activity.settings.password);
                 var views = run.Views();
@@ -56,11 +57,10 @@ namespace WordClick.Tests
             {
                 Assert.True(new WordClick.Model.WebTalker("http://word-game.example/", "bob", "bobpass").logon());
                 LogonPage(run, "ann", "annpass");
-                PhoneRun.Until(() => run.Views().Contains("\"Refresh opponents\""));
-                Assert.Contains("Spinner #spinOpponent visible selected=0 \"--MYSELF--\" items=3", run.Views());
+                PhoneRun.Until(() => run.Views().Contains("\"--MYSELF--\" items=3\n      Button #btnRefreshOpponents visible \"Refresh opponents\""));
                 Assert.True(new WordClick.Model.WebTalker("http://word-game.example/", "cid", "cidpass").logon());
                 run.Do("click btnRefreshOpponents");
-                PhoneRun.Until(() => run.Views().Contains("items=4"));
+                PhoneRun.Until(() => run.Views().Contains("items=4\n      Button #btnRefreshOpponents visible \"Refresh opponents\""));
                 run.Do("select spinOpponent 3");
                 Assert.Contains("selected=3 \"cid\"", run.Views());
             }
@@ -84,7 +84,8 @@ namespace WordClick.Tests
                 PhoneRun.Until(() => server.Has("finished: game 1 ann "));
                 var score = server.Lines.First(l => l.StartsWith("finished:")).Split(' ').Last();
                 Assert.NotEqual("0", score);
-                run.Do("wait 1700", "tap 240 460", "tap 240 757");
+                run.TapBox();
+                run.Do("tap 240 757");
                 PhoneRun.Until(() => run.Has("page: http://word-game.example/Score?dict=English&user=--ANYONE-- \"Scores - English\""));
                 Assert.Contains("ann: " + score, server.Get("Score?dict=English&user=--ANYONE--"));
                 Assert.Contains("page=http://word-game.example/Score", run.Views());

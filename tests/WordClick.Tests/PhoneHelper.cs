@@ -64,6 +64,20 @@ namespace WordClick.Tests
 
         public void Ui(Action action) { Host.Ui.Run(action); }
 
+        /// <summary>Taps the message box's button once the box has been shown long enough to take touches.</summary>
+        public void TapBox()
+        {
+            Until(() =>
+            {
+                lock (WordClick.Model.WcMsgBoxMgr.s_lock)
+                {
+                    var box = Game.msgBoxMgr.wcMsgBoxes.FirstOrDefault();
+                    return box != null && box.showMsgTime.Ticks != 0 && box.showMsgTime.AddSeconds(1.6) < DateTime.Now;
+                }
+            });
+            Do("tap 240 460");
+        }
+
         /// <summary>"Play offline", then "Play!" on the settings page, after the given setup commands.</summary>
         public void StartOfflineGame(params string[] setup)
         {
