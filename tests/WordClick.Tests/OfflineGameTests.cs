@@ -8,7 +8,6 @@ using static WordClick.Tests.ModelHelper;
 
 namespace WordClick.Tests
 {
-    [Collection("sequential")]
     public class OfflineGameTests
     {
         static List<Brick> Row(string letters)
