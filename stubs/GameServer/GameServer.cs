@@ -27,7 +27,7 @@ namespace GameServer
         readonly List<Tuple<string, string, int>> scores = new List<Tuple<string, string, int>>();
         int nextIdM = 1;
         public Action<string> Report = Console.WriteLine;
-        public int PollSeconds = 20;
+        const int POLL_SECONDS = 20;
 
         public Server(int port, string accountsFile)
         {
@@ -214,12 +214,12 @@ namespace GameServer
             if (invitee != MYSELF) send(invitee, game);
         }
 
-        /// <summary>Holds the poll until the user has games queued, or PollSeconds have passed.</summary>
+        /// <summary>Holds the poll until the user has games queued, or POLL_SECONDS have passed.</summary>
         string messages(string user)
         {
             lock (lockM)
             {
-                var end = DateTime.Now.AddSeconds(PollSeconds);
+                var end = DateTime.Now.AddSeconds(POLL_SECONDS);
                 List<string> queue;
                 while (!(queues.TryGetValue(user, out queue) && queue.Count > 0) && DateTime.Now < end)
                     Monitor.Wait(lockM, end - DateTime.Now);

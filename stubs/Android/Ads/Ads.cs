@@ -19,10 +19,7 @@ namespace Com.Google.Ads
 
     public class AdRequest : Java.Lang.Object
     {
-        public sealed class ErrorCode : Java.Lang.Object
-        {
-            public static readonly ErrorCode NoFill = new ErrorCode();
-        }
+        public sealed class ErrorCode : Java.Lang.Object { }
     }
 
     public class AdView : Android.Views.View

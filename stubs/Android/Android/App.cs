@@ -72,10 +72,8 @@ namespace Android.App
             finishedM = true;
             Host.Ui.Post(() =>
             {
-                OnPause();
-                OnDestroy();
+                performDestroy();
                 Host.SetContentView(null);
-                Host.Activity = null;
                 Host.Report("activity: finished");
             });
         }
@@ -83,7 +81,7 @@ namespace Android.App
         internal void performCreate() { OnCreate(null); OnResume(); }
         internal void performPause() { OnPause(); }
         internal void performResume() { OnResume(); }
-        internal void performDestroy() { finishedM = true; OnPause(); OnDestroy(); }
+        internal void performDestroy() { finishedM = true; OnPause(); OnDestroy(); Host.Activity = null; }
     }
 
     /// <summary>The phone's part in the activity's lifecycle.</summary>
@@ -92,7 +90,7 @@ namespace Android.App
         public static void Create(Activity activity) { Host.Activity = activity; activity.performCreate(); }
         public static void Pause(Activity activity) { activity.performPause(); }
         public static void Resume(Activity activity) { activity.performResume(); }
-        public static void Destroy(Activity activity) { activity.performDestroy(); Host.Activity = null; }
+        public static void Destroy(Activity activity) { activity.performDestroy(); }
     }
 
     public class Notification : Java.Lang.Object

@@ -156,10 +156,7 @@ namespace Android.Content.Res
 {
     public enum Access { Unknown = 0, Random = 1, Streaming = 2, Buffer = 3 }
 
-    public class Configuration : Java.Lang.Object
-    {
-        public int ScreenWidthDp, ScreenHeightDp;
-    }
+    public class Configuration : Java.Lang.Object { }
 
     public class AssetManager : Java.Lang.Object
     {

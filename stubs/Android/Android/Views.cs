@@ -145,7 +145,7 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int FillParent = -1, MatchParent = -1, WrapContent = -2;
+            public const int FillParent = -1, WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width, Height;
         }

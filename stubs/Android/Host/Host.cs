@@ -49,8 +49,7 @@ namespace PhoneHost
         /// <summary>The name of the app's resource with this id, in Resource.Kind.</summary>
         public static string ResourceName(string kind, int id)
         {
-            var nested = kind == "Android" ? null : ResourceClass.GetNestedType(kind);
-            var field = nested?.GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetValue(null) == id);
+            var field = ResourceClass.GetNestedType(kind).GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetValue(null) == id);
             return field?.Name;
         }
 

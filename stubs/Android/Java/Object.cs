@@ -23,7 +23,6 @@ namespace Java.Lang
         }
         protected virtual IntPtr ThresholdClass { get { return IntPtr.Zero; } }
         protected virtual System.Type ThresholdType { get { return GetType(); } }
-        internal static IntPtr java_class_handle;
         public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class
         {
             return GetObject<T>(handle, transfer);
