@@ -29,14 +29,14 @@ namespace WordClick.Tests
         [Fact]
         public void PlayOfflineShowsSettingsAndHelpAndBackReturns()
         {
-            using (var run = new PhoneRun(prefs: p => p.PutString("dictionaryName", "German").PutInt("startLevel", 2)))
+            using (var run = new PhoneRun(prefs: p => p.PutString("dictionaryName", "German").PutInt("startLevel", 2).PutInt("multiFinishScore", 500)))
             {
                 run.Do("tap 240 675", "wait 500");
                 var views = run.Views();
                 Assert.Contains("Spinner #dictSpinner visible selected=1 \"German\" items=4", views);
                 Assert.Contains("Spinner #spinStartLevel visible selected=2 \"Hard\" items=3", views);
                 Assert.Contains("Spinner #spinOpponent visible disabled selected=0 \"--MYSELF--\" items=1", views);
-                Assert.Contains("Spinner #spinMultiFinishScore visible disabled", views);
+                Assert.Contains("Spinner #spinMultiFinishScore visible disabled selected=1 \"500\" items=3", views);
                 Assert.Equal(State.SETUP_GAME, run.Game.state);
 
                 run.Do("tap 240 757", "wait 500");

@@ -103,6 +103,49 @@ namespace WordClick.Tests
         }
 
         [Fact]
+        public void PollPassesOnEveryGameMessageOfEachResponse()
+        {
+            // The server's answers: messages with no prefix, one of them with no game, then a long prefix.
+            var bodies = new Queue<string>(new[]
+            {
+                "<messages><message><order/></message><message><game id=\"1\"/></message><message><game id=\"2\"/></message></messages>",
+                "<?xml version=\"1.0\"?><!--" + new string('-', 120).Replace("--", "- ") + "--><messages><message><game id=\"3\"/></message></messages>",
+            });
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port);
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var reader = new System.IO.StreamReader(stream);
+                            while (reader.ReadLine() != "") { }
+                            string body;
+                            lock (bodies) body = bodies.Count > 0 ? bodies.Dequeue() : "";
+                            var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                            stream.Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n"));
+                            stream.Write(bytes);
+                            if (body == "") Thread.Sleep(50);
+                        }
+                }
+                catch (Exception) { }  // the listener stopped
+            }) { IsBackground = true }.Start();
+
+            var ids = new List<int>();
+            var talker = new WebTalker("http://word-game.example/", "ann", "annpass");
+            talker.messageSubmitterM += (type, reader) => { var game = new Game(); game.readFromXmlReader(reader); lock (ids) ids.Add(game.id); };
+            talker.startMessageHandler();
+            PhoneRun.Until(() => { lock (ids) return ids.Count >= 3; });
+            talker.stopMessageHandler();
+            listener.Stop();
+            Assert.Equal(new[] { 1, 2, 3 }, ids);
+        }
+
+        [Fact]
         public void DuelWithAnyoneIsCanceledForBothByOne()
         {
             using (var server = new ServerRun())

@@ -107,16 +107,28 @@ namespace WordClick.Tests
             Assert.Contains("Level: 2", ScoreLine(wc, DateTime.Now.AddSeconds(-3)));
 
             // Rows come in until a column is full at a row advance.
-            var t = DateTime.Now;
-            for (int i = 1; i < 60 && wc.state == WC.State.RUNNING; i++)
+            void RunToEnd()
             {
-                wc.onTouch(Scene, new System.Drawing.Point(0, 0), t.AddSeconds(i * 2));
-                wc.onTimer(t.AddSeconds(i * 2));
+                var t = DateTime.Now;
+                for (int i = 1; i < 60 && wc.state == WC.State.RUNNING; i++)
+                {
+                    wc.onTouch(Scene, new System.Drawing.Point(0, 0), t.AddSeconds(i * 2));
+                    wc.onTimer(t.AddSeconds(i * 2));
+                }
+                Assert.Equal(WC.State.FINISHED, wc.state);
             }
-            Assert.Equal(WC.State.FINISHED, wc.state);
+            RunToEnd();
             Assert.Equal(WC.SoundIds.FANFARE_ID, sounds.Last());
             Assert.Equal(4, saved);
             Assert.Equal(4, settings.highScore);
+
+            // A later game below that high score keeps its own game-over text.
+            wc.onTouch(Scene, new System.Drawing.Point(240, 460), DateTime.Now);
+            Word(wc, DateTime.Now);
+            Assert.Equal(WC.State.RUNNING, wc.state);
+            RunToEnd();
+            wc.onTimer(DateTime.Now.AddSeconds(200));
+            Assert.StartsWith("Game over!\r\nYour score: 0\r\nHigh score: 4", wc.msgBoxMgr.wcMsgBoxes.First().message);
         }
 
         [Fact]

@@ -99,6 +99,13 @@ namespace WordClick.Tests
                 Assert.Equal(State.RUNNING, run.Game.state);
                 run.Do("pause");
                 Assert.Equal(State.RUNNING_PAUSED, run.Game.state);
+
+                // However often the app comes back, one timer chain ticks the game.
+                run.Do("resume", "pause", "resume");
+                var queue = (System.Collections.IList)typeof(PhoneHost.Looper).GetField("queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(PhoneHost.Host.Ui);
+                int chains = 0;
+                run.Ui(() => { lock (queue) chains = queue.Cast<Tuple<DateTime, long, Action>>().Count(x => x.Item3.Target is WordClickAndroid.MainView); });
+                Assert.Equal(1, chains);
             }
         }
 
@@ -118,7 +125,7 @@ namespace WordClick.Tests
                 run.Do("tap 30 758", "key volumedown", "key volumedown");
                 run.Spell(false);
                 run.Do("tap 240 675");
-                Assert.True(run.Has("sound: no_word.wav volume 7"));
+                Assert.True(run.Has("sound: no_word.wav volume 0.47"));
             }
         }
 

@@ -30,6 +30,8 @@ namespace WordClick.Tests
                 Assert.Contains("Spinner #spinMultiFinishScore visible disabled", views);
                 run.Do("select spinOpponent 1", "wait 200");
                 Assert.Contains("Spinner #spinMultiFinishScore visible selected", run.Views());
+                run.Do("select spinMultiFinishScore 2", "tap 240 675");
+                Assert.Equal(1000, run.Activity.settings.multiFinishScore);
             }
         }
 

@@ -32,14 +32,14 @@ namespace WordClick.Tests
         {
             using (var run = new PhoneRun())
             {
-                run.Do(GCM + "RECEIVE type=invite inviter=bob", "wait 300");
-                Assert.True(run.Has("broadcast: PushService.RECEIVE"));
+                run.Do(GCM + "RECEIVE type=invite inviter=bob", GCM + "RECEIVE type=other", "wait 300");
+                Assert.Equal(2, run.Lines.Count(l => l == "broadcast: PushService.RECEIVE"));
                 Assert.False(run.Has("notification:"));
                 run.Do("key back", "wait 300", GCM + "RECEIVE type=other inviter=bob", "wait 300");
                 Assert.False(run.Has("notification:"));
                 run.Do(GCM + "RECEIVE type=invite inviter=bob", "wait 300");
                 Assert.True(run.Has("notification: bob wants to play with you (WordCliq Notification: bob wants to play with you) sound content://settings/system/notification_sound"));
-                Assert.Equal(1, run.Lines.Count(l => l == "broadcast: PushService.RECEIVE"));
+                Assert.Equal(2, run.Lines.Count(l => l == "broadcast: PushService.RECEIVE"));
             }
         }
 

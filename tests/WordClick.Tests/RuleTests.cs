@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using WordClick.Model;
@@ -26,12 +28,37 @@ namespace WordClick.Tests
         }
 
         [Fact]
+        public void DictionaryFindsAWordInALongLastLine()
+        {
+            var packed = new MemoryStream();
+            using (var writer = new StreamWriter(new GZipStream(packed, CompressionMode.Compress, true)))
+                writer.Write("<d><l n=\"97\" c=\"1\"/></d>\nab\n" + new string('z', 40) + "\n");
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wc-dict-" + Guid.NewGuid().ToString("N"))).FullName;
+            Dictionary.s_DictInfos = new[] { new DictInfo("English", Path.Combine(dir, "English.Dictionary"), name => new MemoryStream(packed.ToArray())) };
+            using (var dictionary = new Dictionary())
+            {
+                dictionary.loadDictionaryIfNeeded("English");
+                Assert.Equal(new string('z', 40), dictionary.containsWord(new string('z', 40)));
+                Assert.Equal("ab", dictionary.containsWord("ab"));
+            }
+        }
+
+        [Fact]
+        public void EmptyBitmapTakesDrawingWithoutError()
+        {
+            using (var bmp = new System.Drawing.Bitmap(0, 10))
+            using (var gr = System.Drawing.Graphics.FromImage(bmp))
+                gr.DrawImageUnscaled(ModelHelper.Blank(), new System.Drawing.Point(0, 0));
+        }
+
+        [Fact]
         public void SplitStrToFitBreaksAtSpacesCutsLongWordsAndLimitsRows()
         {
             Assert.Equal("\r\n", WcMsgBox.s_splitStrToFit(""));
             Assert.Equal("The user name or\r\npassword provided is\r\nincorrect\r\n",
                 WcMsgBox.s_splitStrToFit("The user name or password provided is incorrect"));
             Assert.Equal("abcdefghijklmnopqrstuv\r\nwxyz\r\n", WcMsgBox.s_splitStrToFit("abcdefghijklmnopqrstuvwxyz"));
+            Assert.Equal("a b\nabcdefghijklmnopqrstu\r\nvwxyz\r\n", WcMsgBox.s_splitStrToFit("a b\nabcdefghijklmnopqrstuvwxyz"));
             Assert.Equal("one\ntwo\n", WcMsgBox.s_splitStrToFit("one\ntwo\nthree\n", 2));
         }
 
@@ -75,13 +102,31 @@ namespace WordClick.Tests
         static Game RoundTrip(Game game, Game.State state, System.Collections.Generic.List<Brick> bricks)
         {
             game.state = state;
+            var read = new Game();
+            read.readFromXmlReader(Xml(game));
+            Assert.Equal(state, read.state);
+            return read;
+        }
+
+        static XmlReader Xml(Game game)
+        {
             var sw = new StringWriter();
             using (var xw = XmlWriter.Create(sw))
                 game.writeToXmlWriter(xw);
-            var read = new Game();
-            read.readFromXmlReader(XmlReader.Create(new StringReader(sw.ToString())));
-            Assert.Equal(state, read.state);
-            return read;
+            return XmlReader.Create(new StringReader(sw.ToString()));
+        }
+
+        [Fact]
+        public void WaitingInvitationTakesOnlyAGameThatNamesThisPlayer()
+        {
+            var game = new Game("ann", "--ANYONE--", "English", WordClick.Model.WordClick.StartLevel.Medium,
+                new WebTalker("http://word-game.example/", "ann", "annpass"), "1", "free");
+            game.invite();
+            game.webTalker_messageSubscriber(WebTalker.MessageType.GAME, Xml(new Game { id = 5, inviter = "cid", invitee = "dan", state = Game.State.INVITING }));
+            Assert.Equal(Game.NO_ID, game.id);
+            game.webTalker_messageSubscriber(WebTalker.MessageType.GAME, Xml(new Game { id = 6, inviter = "bob", invitee = "ann", state = Game.State.INVITING }));
+            Assert.Equal(6, game.id);
+            Assert.Equal(Game.Role.Invitee, game.getMyRole());
         }
     }
 }

@@ -133,8 +133,8 @@ namespace WordClickAndroid
                         defaultMfSel = i;
                 }
                 spinMultiFinishScoreAdapterM = new MyTextAdapter(wcBaseActivityM, multiFnAreas, spinnerFontSize);
-                spinMultiFinishScoreM.SetSelection(defaultMfSel != -1 ? defaultMfSel : 0);
                 spinMultiFinishScoreM.Adapter = spinMultiFinishScoreAdapterM;
+                spinMultiFinishScoreM.SetSelection(defaultMfSel != -1 ? defaultMfSel : 0);
                 // The finish score can be changed only in online games.
                 spinMultiFinishScoreM.Enabled = (wordClickM.gameType == WordClick.Model.WordClick.GameType.Online);
 
@@ -239,7 +239,7 @@ namespace WordClickAndroid
                                 duelViewM.autocompleteArrayAdapterM.Add(name);
                         }
                     };
-                    System.Uri uri = new System.Uri(duelViewM.settingsM.serverUri+"Account/GetUsers?nameContains=" + view.Text);
+                    System.Uri uri = new System.Uri(duelViewM.settingsM.serverUri+"Account/GetUsers?nameContains=" + System.Uri.EscapeDataString(view.Text));
                     wc.DownloadStringAsync(uri);
                 }
             }

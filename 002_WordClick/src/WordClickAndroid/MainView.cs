@@ -148,7 +148,7 @@ namespace WordClickAndroid
 
 		/// <summary>
 		/// Runs on the UI thread and posts itself again each interval, so the loop keeps going only
-		/// while the model exists. Each visibility change to Visible starts one more chain.
+		/// while the model exists. The first visibility change to Visible starts it.
 		/// </summary>
 		public void onTimerRun()
 		{
@@ -251,12 +251,14 @@ namespace WordClickAndroid
 		{
 			base.OnWindowVisibilityChanged (visibility);
 
-			if (visibility == ViewStates.Visible)
+			if (visibility == ViewStates.Visible && !timerRunningM)
 			{
+				timerRunningM = true;
 				onTimerRun ();
 			}
 		}
 
+		bool timerRunningM;
 		static BitmapDrawable s_ctrlBgM;
 
 		protected override void DispatchDraw(Canvas canvas)
@@ -346,7 +348,7 @@ namespace WordClickAndroid
 
 		void IDisposable.Dispose ()
 		{
-			
+			Dispose ();
 		}
 	}
 }

@@ -166,9 +166,9 @@ namespace WordClickAndroid
                     }
                 }
                 spinMultiFinishScoreAdapterM = new MyTextAdapter(wcBaseActivityM, qqq, h);
-                spinMultiFinishScoreM.SetSelection(val);
-
                 spinMultiFinishScoreM.Adapter = spinMultiFinishScoreAdapterM;
+
+                spinMultiFinishScoreM.SetSelection(val);
                 spinOpponentM = FindViewById<Spinner>(Resource.Id.spinOpponent);
                 FindViewById<TextView>(Resource.Id.twOpponent).Enabled = wordClickM.gameType == WordClick.Model.WordClick.GameType.Online;
                 FindViewById<TextView>(Resource.Id.twFinishScore).Enabled = 
@@ -326,9 +326,10 @@ namespace WordClickAndroid
 
             string opponentName = getSpinnerMyTextAdapterSelectedText(spinOpponentM);
 
-            // The finish score and the push flag are saved with their stored values; the
-            // finish-score spinner is not read here.
-            settingsM.setValues(opponentName, dictionaryName, startLevelE, settingsM.multiFinishScore, settingsM.pushDisabled);
+            // The finish score is read from its spinner while that is enabled; otherwise it and the
+            // push flag are saved with their stored values.
+            settingsM.setValues(opponentName, dictionaryName, startLevelE, spinMultiFinishScoreM.Enabled
+                ? int.Parse(getSpinnerMyTextAdapterSelectedText(spinMultiFinishScoreM)) : settingsM.multiFinishScore, settingsM.pushDisabled);
 
             if (wordClickM.gameType == WordClick.Model.WordClick.GameType.Online)
             {

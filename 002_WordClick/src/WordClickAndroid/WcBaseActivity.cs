@@ -50,6 +50,7 @@ namespace WordClickAndroid {
       if (wordClickM != null) {
         wordClickM.Dispose();
         wordClickM=null;
+        soundPoolM.Release();
         soundPoolM.Dispose();
       }
       base.OnDestroy();
@@ -301,7 +302,7 @@ namespace WordClickAndroid {
         default:
           break;
       }
-      soundPoolM.Play(id, volumeM * maxVolumeM, volumeM * maxVolumeM, 1, 0, 1f);
+      soundPoolM.Play(id, volumeM, volumeM, 1, 0, 1f);
     }
 
     private System.IO.Stream inStreamCreationSubscriber(string dictionary) {

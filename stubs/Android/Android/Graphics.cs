@@ -91,6 +91,7 @@ namespace Android.Graphics
     public class Canvas : Java.Lang.Object
     {
         internal SKCanvas sk;
+        public Canvas() { sk = new SKNoDrawCanvas(0, 0); }
         public Canvas(Bitmap bitmap) { sk = new SKCanvas(bitmap.sk); }
         internal Canvas(SKCanvas canvas) { sk = canvas; }
         public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { sk.DrawBitmap(bitmap.sk, left, top); }

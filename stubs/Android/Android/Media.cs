@@ -29,6 +29,7 @@ namespace Android.Media
             Host.Report(string.Format(System.Globalization.CultureInfo.InvariantCulture, "sound: {0} volume {1:0.##}", sounds[soundID - 1], leftVolume));
             return soundID;
         }
+        public void Release() { sounds.Clear(); }
     }
 
     public static class RingtoneManager

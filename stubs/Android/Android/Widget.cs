@@ -143,7 +143,9 @@ namespace Android.Widget
         int selectionM, reportedM = -1;
         View convertViewM;
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public BaseAdapter Adapter { get; set; }
+        BaseAdapter adapterM;
+        /// <summary>As Android does, a new adapter selects its first item.</summary>
+        public BaseAdapter Adapter { get { return adapterM; } set { adapterM = value; selectionM = 0; Host.RequestLayout(); } }
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
         public int SelectedItemPosition { get { return Adapter == null || Adapter.Count == 0 ? -1 : Math.Min(selectionM, Adapter.Count - 1); } }
         public void SetSelection(int position) { selectionM = position; Host.RequestLayout(); }

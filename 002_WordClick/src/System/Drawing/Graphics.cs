@@ -13,11 +13,11 @@ namespace System.Drawing
     {
         /// <summary>
         /// The canvas draws straight into the image's own bitmap. Nothing is copied back
-        /// afterwards.
+        /// afterwards. An image without a bitmap gets a canvas without one, which draws nothing.
         /// </summary>
         public static Graphics FromImage(Image image)
         {
-            return new Graphics(new Canvas(image.androidBitmap));
+            return new Graphics(image.androidBitmap == null ? new Canvas() : new Canvas(image.androidBitmap));
         }
 
         private Canvas canvasM;

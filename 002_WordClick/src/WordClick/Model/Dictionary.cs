@@ -81,8 +81,8 @@ namespace WordClick.Model
         }
 
         /// <summary>
-        /// Streams the gzip resource to outFileNameM in 10000-byte chunks. If it fails partway, a
-        /// partial file is left behind and its existence then blocks a later unpack.
+        /// Streams the gzip resource to outFileNameM in 10000-byte chunks. If it fails partway, the
+        /// partial file is deleted, so a later load unpacks it again.
         /// </summary>
         private static void decompressFile(DictInfo di)
         {
@@ -112,6 +112,7 @@ namespace WordClick.Model
             catch (Exception a)
             {
                 string er = a.Message;
+                File.Delete(di.outFileNameM);
                 throw a;
             }
         }
@@ -238,7 +239,8 @@ namespace WordClick.Model
         /// <summary>
         /// Binary search over the byte range of the sorted word file, one word per LF-terminated
         /// line. It seeks to the midpoint, skips the partial line there and compares the next full
-        /// line; a range of one byte or less ends the search with "".
+        /// line, or searches below the midpoint when there is none; a range of one byte or less
+        /// ends the search with "".
         /// </summary>
         private string containsWordHelper(string inWord, long min, long max)
         {
@@ -316,7 +318,9 @@ namespace WordClick.Model
                     }
                 }
             }
-            return "";
+            // The end of the file was reached, so the midpoint lies in the last line, and the
+            // word can only be at a lower offset.
+            return containsWordHelper(inWord, min, mid);
         }
         #endregion text
         #region IDisposable Members

@@ -565,11 +565,12 @@ namespace WordClick.Model
                 case WebTalker.MessageType.GAME:
                     Game game = new Game();
                     game.readFromXmlReader(xmlReader);
-                    // Before the server assigns an id, only the echo of this client's own INVITING
-                    // game is accepted, and it takes the server id.
+                    // Before the server assigns an id, only an INVITING game that names this player
+                    // is accepted, and it takes the server id.
                     if (idM == NO_ID)
                     {
-                        if (game.stateM == State.INVITING && stateM == State.INVITING)
+                        if (game.stateM == State.INVITING && stateM == State.INVITING
+                            && (game.inviter == usernameM || game.invitee == usernameM))
                         {
                             idM = game.id;
                             inviterM = game.inviter;

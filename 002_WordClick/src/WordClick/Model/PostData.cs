@@ -128,6 +128,9 @@ namespace WordClick.Model {
             if (id == NO_ID) {
                 idM = s_nextIdM++;
             }
+            else {
+                idM = id;
+            }
 
             rectM = Rectangle.Empty;
             typeM = brickType;
@@ -469,14 +472,14 @@ namespace WordClick.Model {
             return retList;
         }
         /// <summary>
-        /// Returns null when any column already holds 7 bricks, unless allowToManyRows is set. Each
-        /// brick has a 1 in 35 chance to be TIMES_TWO.
+        /// Returns null when any column already holds 7 bricks or more, unless allowToManyRows is
+        /// set. Each brick has a 1 in 35 chance to be TIMES_TWO.
         /// </summary>
         internal List<Brick> generateBrickRow(Dictionary dictionary, bool allowToManyRows) {
             List<Brick> ret = new List<Brick>();
             for (int i = 0; i < bricksM.Length; i++) {
                 List<Brick> bricks = bricksM[i];
-                if (bricks.Count == 7 && !allowToManyRows) {
+                if (bricks.Count >= 7 && !allowToManyRows) {
                     ret = null;
                     break;
                 }

@@ -54,7 +54,7 @@ namespace WordClick.Model
 		}
 
 		/// <summary>
-		/// The web client is created on the calling thread but used and never disposed on the pool
+		/// The web client is created on the calling thread, and used and disposed on the pool
 		/// thread.
 		/// </summary>
 		public void sendPushInviteAsync(string opponent, string serverUri, string dictionaryName, WordClick wc)
@@ -63,8 +63,8 @@ namespace WordClick.Model
 
 			System.Threading.ThreadPool.QueueUserWorkItem(o =>
 			{
-			// Opponent and dictionary names are concatenated unescaped into the query string.
-			Uri url = new Uri(serverUri + "Push/SendPushInvite?opponentName=" + opponent + "&dictionaryName=" + dictionaryName);
+			// Opponent and dictionary names are escaped into the query string.
+			Uri url = new Uri(serverUri + "Push/SendPushInvite?opponentName=" + Uri.EscapeDataString(opponent) + "&dictionaryName=" + Uri.EscapeDataString(dictionaryName));
 
 			string response = "";
 			try
@@ -77,6 +77,7 @@ namespace WordClick.Model
 			{
 				response = "Failed to send invite.";
 			}
+			webClient.Dispose();
 
 			msgBoxMgrM.showMsgBox(response, "Tap here to continue.", "", delegate(WcMsgBoxMgr wcMsgBoxMgr){wcMsgBoxMgr.closeMsgBox(wcMsgBoxMgr.wcMsgBoxes.First());});
 
@@ -92,15 +93,14 @@ namespace WordClick.Model
 			{
 			try
 			{
-				WcWebClient webClient = new WcWebClient();
-				string url = string.Format("{0}Push/GetPendingInvites?userName={1}", serverUriM, settingsM.username);
+				using WcWebClient webClient = new WcWebClient();
+				string url = string.Format("{0}Push/GetPendingInvites?userName={1}", serverUriM, Uri.EscapeDataString(settingsM.username));
 				// Any network or JSON error is swallowed by the empty catch, so a failed poll
 				// leaves the pending list unchanged.
 				List<PushInviteData> invites = JsonHelper.JsonDeserialize<List<PushInviteData>>(webClient.DownloadString(new Uri(url)));
 				if(invites != null)
 				{
-					// The lock guards only this merge; showPushInviteMsgBox reads and removes from
-					// the list without taking it.
+					// showPushInviteMsgBox takes the same lock to pop an invite.
 					lock(pendingInvitesLockM)
 					{
 						// An invite is skipped if it was already shown (in handledInvites) or is
@@ -175,10 +175,10 @@ namespace WordClick.Model
 			if(pushDisabled != this.pushDisabledM)
 			{
 				ret = false;
-				WcWebClient wc = new WcWebClient();
-				// The query sends the current value, not the requested one, because the field is
-				// only updated after the call succeeds.
-				string strUri = string.Format("{0}Push/DisableEnable?disable={1}", serverUriM, this.pushDisabledM.ToString().ToLower());
+				using WcWebClient wc = new WcWebClient();
+				// The query sends the requested value; the field is only updated after the call
+				// succeeds.
+				string strUri = string.Format("{0}Push/DisableEnable?disable={1}", serverUriM, pushDisabled.ToString().ToLower());
 				Uri uri = new Uri(strUri);
 				try
 				{
@@ -376,11 +376,14 @@ namespace WordClick.Model
 				string[] btns = {"Tap here to continue.", ""};
 
 				//pop off first pending invite and move it to handledInvites
-				currInviteM = pendingInvites.First();
-				pendingInvites.RemoveAt(0);
-				// Dictionary.Add throws if the game id is already present; the merge in
-				// getPendingInvitesAsync keeps handled ids out of the pending list.
-				handledInvites.Add(currInviteM.gameId, currInviteM);
+				lock(pendingInvitesLockM)
+				{
+					currInviteM = pendingInvites.First();
+					pendingInvites.RemoveAt(0);
+					// Dictionary.Add throws if the game id is already present; the merge in
+					// getPendingInvitesAsync keeps handled ids out of the pending list.
+					handledInvites.Add(currInviteM.gameId, currInviteM);
+				}
 
 				if(currInviteM.inviteDataType == InviteDataType.INVITE)
 				{
@@ -406,11 +409,11 @@ namespace WordClick.Model
 					initialMsg = (currInviteM.opponentIsOnline ? INVITE_RESPONSE_DECLINED : INVITE_NO_LOGGED_ON_MSG_STR);
 				}
 
-				// extraMsg and initialMsg are concatenated into the format string, so a dictionary
-				// name containing braces would break string.Format.
+				// extraMsg and initialMsg are appended after formatting, so braces in a dictionary
+				// name are shown as they are.
 				msg = string.Format(
-					"Player: {0}\r\n" + extraMsg + initialMsg
-				, currInviteM.opponent);
+					"Player: {0}\r\n"
+				, currInviteM.opponent) + extraMsg + initialMsg;
 
 				msgBoxMgr.showMsgBox(msg, btns[0], btns[1], delegate(WcMsgBoxMgr wcMsgBoxMgr){onInviteMsgBoxClicked();});
 

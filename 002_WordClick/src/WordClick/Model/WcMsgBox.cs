@@ -72,6 +72,7 @@ namespace WordClick.Model
 					case '\n': // control
 						rowCounter++;
 						rowStart = result.Length - 1;
+						lastFitBreakPoint = 0;
 						break;	
 					case '\t':
 					case ' ':

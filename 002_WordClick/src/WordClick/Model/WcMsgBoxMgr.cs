@@ -106,10 +106,11 @@ namespace WordClick.Model
         public void onTouch(Point point, Rectangle msgBoxRect, float textSize)
         {
             WcMsgBox.Result result = WcMsgBox.Result.None;
+            WcMsgBox wp;
 
             lock (s_lockM)
             {
-                WcMsgBox wp = wcMsgBoxes.FirstOrDefault();
+                wp = wcMsgBoxes.FirstOrDefault();
                 if (wp != null)
                 {
                     // Touches are ignored until 1.5 seconds after the box was first drawn. A zero
@@ -119,9 +120,9 @@ namespace WordClick.Model
                     {
                         Rectangle[] rcts = getRects(msgBoxRect, textSize);
                         // The single-button rectangle spans both halves, so a touch on either half
-                        // first maps to Btn0. It is then changed to Btn1 if it lands in the right
-                        // half and the box has a second button.
-                        if (rcts[(int)Area.SingleBtn].Contains(point))
+                        // first maps to Btn0 if the box has buttons. It is then changed to Btn1 if
+                        // it lands in the right half and the box has a second button.
+                        if (rcts[(int)Area.SingleBtn].Contains(point) && wp.btn0.Length != 0)
                         {
                             result = WcMsgBox.Result.Btn0;
                         }
@@ -134,10 +135,10 @@ namespace WordClick.Model
             }
 
             // The handler is called outside the lock, so it can call closeMsgBox or showMsgBox
-            // without holding s_lock. The list is read again here, unlocked.
+            // without holding s_lock. It is the handler of the box that was touched.
             if (result != WcMsgBox.Result.None)
             {
-                wcMsgBoxes.First().callClickHandler(this, result);
+                wp.callClickHandler(this, result);
             }
         }
 

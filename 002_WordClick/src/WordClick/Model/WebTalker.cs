@@ -147,6 +147,8 @@ namespace WordClick.Model
                 {
                     this.messageHandlerStartedM = true;
                     this.doContinueM = true;
+                    // Each loop polls with its own client; a loop whose client was replaced ends.
+                    this.messageHandlerWebClientM = new WcWebClient();
                     ThreadPool.QueueUserWorkItem(new WaitCallback(
                         delegate(object state)
                         {
@@ -208,6 +210,8 @@ namespace WordClick.Model
         {
             try
             {
+                // The post mutex keeps this off webClientM while a move post uses it.
+                postThreadMutexM.WaitOne();
                 if (this.hasLoggedOnM)
                 {
                     // Logoff is best effort: errors are swallowed, and the client counts as logged
@@ -220,6 +224,7 @@ namespace WordClick.Model
             }
             finally
             {
+                this.postThreadMutexM.ReleaseMutex();
                 this.hasLoggedOnM = false;
             }
         }
@@ -425,7 +430,7 @@ namespace WordClick.Model
             public Exception Error { get; set; }
         }
 
-        private void DownloadString_WithRetries(DownloadStringInfo downloadStringInfo)
+        private void DownloadString_WithRetries(WcWebClient webClient, DownloadStringInfo downloadStringInfo)
         {
             // Timeouts reset the counter, so a server that keeps timing out is retried without
             // limit. Only other failures use up the 6 attempts.
@@ -438,7 +443,7 @@ namespace WordClick.Model
                     downloadStringInfo.Error = null;
                     try
                     {
-                        downloadStringInfo.str = messageHandlerWebClientM.DownloadString(downloadStringInfo.uri);
+                        downloadStringInfo.str = webClient.DownloadString(downloadStringInfo.uri);
                         retryCntDown = 0;
                     }
                     catch (WebException exc)
@@ -479,7 +484,7 @@ namespace WordClick.Model
             finally
             {
                 // The request is cleared, so a later Abort does not act on a finished request.
-                messageHandlerWebClientM.clearLastWebRequest();
+                webClient.clearLastWebRequest();
             }
         }
 
@@ -490,15 +495,15 @@ namespace WordClick.Model
             Uri uriMessagesUseHttps = new Uri(string.Format("{0}game/messages/?userName={1}", this.serverUriM
                 , System.Uri.EscapeDataString(this.usernameM)));
             
-            this.messageHandlerWebClientM = new WcWebClient();
+            WcWebClient webClient = this.messageHandlerWebClientM;
             DownloadStringInfo downloadStringInfo = new DownloadStringInfo(uriMessagesUseHttps);
             try
             {
-                while (this.doContinueM)
+                while (this.doContinueM && webClient == this.messageHandlerWebClientM)
                 {
                     try
                     {
-                        DownloadString_WithRetries(downloadStringInfo);
+                        DownloadString_WithRetries(webClient, downloadStringInfo);
 
                         if (downloadStringInfo.Error == null)
                         {
@@ -506,13 +511,14 @@ namespace WordClick.Model
                             {
                                 int beginMessagesElement = downloadStringInfo.str.IndexOf("<messages>");
                                 // The text before "<messages>" is skipped so the reader starts at
-                                // that element. skipPiBuffer holds 100 chars, so a prefix longer
-                                // than 100 would overflow ReadBlock. A value of 0 (no prefix) or
-                                // -1 skips parsing.
-                                if (beginMessagesElement > 0)
+                                // that element. skipPiBuffer grows to hold a longer prefix. A value
+                                // of -1 skips parsing.
+                                if (beginMessagesElement >= 0)
                                 {
                                     using (StringReader sr = new StringReader(downloadStringInfo.str))
                                     {
+                                        if (beginMessagesElement > skipPiBuffer.Length)
+                                            skipPiBuffer = new char[beginMessagesElement];
                                         sr.ReadBlock(skipPiBuffer, 0, beginMessagesElement);
 
                                         using (XmlReader xmlReader = XmlReader.Create(sr))
@@ -523,10 +529,10 @@ namespace WordClick.Model
                                                 using (XmlReader xr = xmlReader.ReadSubtree())
                                                 {
                                                     // Only messages with a game element are passed on.
-                                                    // The subscriber reads from the subtree reader xr.
-                                                    if (xmlReader.ReadToFollowing("game")) // Must ignore "order" messages
+                                                    // The subscriber reads from a subtree reader of it.
+                                                    if (xr.ReadToFollowing("game")) // Must ignore "order" messages
                                                     {
-                                                        this.messageSubmitterM(MessageType.GAME, xr);
+                                                        this.messageSubmitterM(MessageType.GAME, xr.ReadSubtree());
                                                     }
                                                 }
                                             }
@@ -560,9 +566,9 @@ namespace WordClick.Model
             }
             finally
             {
-                // The poll client is disposed only when the loop ends, after doContinueM is
-                // cleared.
-                this.messageHandlerWebClientM.Dispose();
+                // The loop's own poll client is disposed only when the loop ends, after doContinueM
+                // is cleared or a new loop has replaced it.
+                webClient.Dispose();
             }
         }
 
@@ -581,6 +587,8 @@ namespace WordClick.Model
         {
             try
             {
+                // The post mutex keeps this off webClientM while a move post uses it.
+                postThreadMutexM.WaitOne();
                 string postData = this.webClientM.DownloadString(new System.Uri(this.serverUriM + "game/users"));
                 // Removes a leading byte-order mark, which would break the XML reader. An empty
                 // response throws here, and the catch reports it.
@@ -596,6 +604,10 @@ namespace WordClick.Model
             catch (Exception e)
             {
                 callErrorSubmitter("getOnlineUsersFromWordClickWeb", e);
+            }
+            finally
+            {
+                this.postThreadMutexM.ReleaseMutex();
             }
         }
 

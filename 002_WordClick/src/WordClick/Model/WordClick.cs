@@ -1161,7 +1161,7 @@ namespace WordClick.Model
                                         rect.Height * 2.0f / 3, rect.Height * 2.0f / 3);
 
             if (touchSize)
-                rect.Inflate(rect.Width, rect.Height);
+                img_rect.Inflate(img_rect.Width, img_rect.Height);
 
             return img_rect;
         }
@@ -1714,7 +1714,7 @@ namespace WordClick.Model
             // On the first call, and until about a second after the box was shown, the line is
             // always visible. After that it is hidden whenever the current second is divisible by
             // 3.
-            if (!firstTime && (now.AddSeconds(1.0) > msgBoxFinishedM.showMsgTime)) //Update about a second efter diplayed
+            if (!firstTime && (now > msgBoxFinishedM.showMsgTime.AddSeconds(1.0))) //Update about a second efter diplayed
             {
                 highScoreTextState = (now.Second % 3 == 0) ? HighScoreTextState.HIDE : HighScoreTextState.SHOW;
             }
@@ -1746,6 +1746,7 @@ namespace WordClick.Model
                     playSound(SoundIds.END_SOUND_ID);
                 }
 				String endOfGameMsg = "";
+				prevHighScoreM = highScoreM;
 				if (settingsM.opponentName != "--MYSELF--") 
 				{
 					endOfGameMsg = String.Format ("Game over!\r\nYou {0}!\r\nYour score: {1} Opp. score: {2}\r\nYour high score: {3}\r\n",
@@ -1758,7 +1759,7 @@ namespace WordClick.Model
 				else 
 				{
 					// prevHighScoreM keeps the old value so the blinking game-over text can show
-					// both the new and the old high score.
+					// both the new and the old high score. Other endings leave the two equal.
 					prevHighScoreM = highScoreM;
 					highScoreM = scoreM;
 					settingsM.updateGameMaxValuesIfNeeded(highScoreM, levelM);
@@ -2025,7 +2026,8 @@ namespace WordClick.Model
                         break;
                     case State.RUNNING:
                         if (!onlyTestIfHandled)
-                            createWord();
+                            lock (this)
+                                createWord();
                         ret = true;
                         break;
                     case State.STARTUP:

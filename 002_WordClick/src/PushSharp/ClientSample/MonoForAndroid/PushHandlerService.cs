@@ -87,8 +87,8 @@ namespace PushSharp.ClientSample.MonoForAndroid
             string inviter = "";
             if (intent != null && intent.Extras != null)
             {
-                type = intent.Extras.Get("type").ToString();
-                inviter = intent.Extras.Get("inviter").ToString();
+                type = intent.Extras.Get("type")?.ToString();
+                inviter = intent.Extras.Get("inviter")?.ToString();
             }
 
             // While the app owns a running task, only a PushService.RECEIVE broadcast is sent and
