@@ -136,7 +136,8 @@ namespace WordClick.Tests
             }) { IsBackground = true }.Start();
 
             var ids = new List<int>();
-            var talker = new WebTalker("http://word-game.example/", "ann", "annpass");
+            // A name no other test polls for, so a poll still under way after this test takes nothing of theirs.
+            var talker = new WebTalker("http://word-game.example/", "poller", "pollerpass");
             talker.messageSubmitterM += (type, reader) => { var game = new Game(); game.readFromXmlReader(reader); lock (ids) ids.Add(game.id); };
             talker.startMessageHandler();
             PhoneRun.Until(() => { lock (ids) return ids.Count >= 3; });

@@ -22,7 +22,7 @@ namespace WordClick.Tests
                 Assert.StartsWith("Login failed!\r\n \r\nThe user name or\r\npassword provided is\r\nincorrect", run.Game.msgBoxMgr.wcMsgBoxes.First().message);
                 run.TapBox();
                 run.Do("type edittext_password annpass", "tap 240 675");
-                PhoneRun.Until(() => run.Views().Contains("\"Refresh opponents\""));
+                PhoneRun.Until(() => run.Views().Contains("\"--MYSELF--\" items=2\n      Button #btnRefreshOpponents visible \"Refresh opponents\""));
                 Assert.Equal("annpass", run.Activity.settings.password);
                 var views = run.Views();
                 Assert.Contains("Spinner #spinOpponent visible selected=0 \"--MYSELF--\"", views);
@@ -31,7 +31,8 @@ namespace WordClick.Tests
                 run.Do("select spinOpponent 1", "wait 200");
                 Assert.Contains("Spinner #spinMultiFinishScore visible selected", run.Views());
                 run.Do("select spinMultiFinishScore 2", "tap 240 675");
-                Assert.Equal(1000, run.Activity.settings.multiFinishScore);
+                PhoneRun.Until(() => run.Activity.settings.multiFinishScore == 1000);
+                PhoneRun.Until(() => server.Has("waiting: ann for --ANYONE--"));
             }
         }
 

@@ -585,7 +585,8 @@ namespace WordClick.Model
                         {
                             // For several states, the received game itself is passed to
                             // subscribers rather than this one, so their bricks and scores reach
-                            // the UI.
+                            // the UI, and a cancel or error is not lost when a row being sent
+                            // resets this game's state meanwhile.
                             switch (game.state)
                             {
                                 case State.FINISHED:
@@ -631,7 +632,7 @@ namespace WordClick.Model
                                     {
                                         messageM = game.messageM;
                                         stateM = State.CANCELED;
-                                        gameChangedSubmitter(this, true);
+                                        gameChangedSubmitter(game, true);
                                     }
                                     break;
                                 case State.ERROR:
@@ -639,7 +640,7 @@ namespace WordClick.Model
                                     {
                                         messageM = game.messageM;
                                         stateM = State.ERROR;
-                                        gameChangedSubmitter(this, true);
+                                        gameChangedSubmitter(game, true);
                                     }
                                     break;
                                 case State.RUNNING_BRICK_SELECTED:
