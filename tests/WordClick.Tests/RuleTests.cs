@@ -30,15 +30,16 @@ namespace WordClick.Tests
         [Fact]
         public void DictionaryFindsAWordInALongLastLine()
         {
+            var last = new string('z', 40);
             var packed = new MemoryStream();
             using (var writer = new StreamWriter(new GZipStream(packed, CompressionMode.Compress, true)))
-                writer.Write("<d><l n=\"97\" c=\"1\"/></d>\nab\n" + new string('z', 40) + "\n");
+                writer.Write("<d><l n=\"97\" c=\"1\"/></d>\nab\n" + last + "\n");
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wc-dict-" + Guid.NewGuid().ToString("N"))).FullName;
             Dictionary.s_DictInfos = new[] { new DictInfo("English", Path.Combine(dir, "English.Dictionary"), name => new MemoryStream(packed.ToArray())) };
             using (var dictionary = new Dictionary())
             {
                 dictionary.loadDictionaryIfNeeded("English");
-                Assert.Equal(new string('z', 40), dictionary.containsWord(new string('z', 40)));
+                Assert.Equal(last, dictionary.containsWord(last));
                 Assert.Equal("ab", dictionary.containsWord("ab"));
             }
         }

@@ -166,8 +166,8 @@ namespace WordClickAndroid
                     }
                 }
                 spinMultiFinishScoreAdapterM = new MyTextAdapter(wcBaseActivityM, qqq, h);
-                spinMultiFinishScoreM.Adapter = spinMultiFinishScoreAdapterM;
 
+                spinMultiFinishScoreM.Adapter = spinMultiFinishScoreAdapterM;
                 spinMultiFinishScoreM.SetSelection(val);
                 spinOpponentM = FindViewById<Spinner>(Resource.Id.spinOpponent);
                 FindViewById<TextView>(Resource.Id.twOpponent).Enabled = wordClickM.gameType == WordClick.Model.WordClick.GameType.Online;
