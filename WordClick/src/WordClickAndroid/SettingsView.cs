@@ -109,11 +109,11 @@ namespace WordClickAndroid
                 wordClickM.changeToStateSetup(); 
                 initializedM = true;
                 Rectangle r = new Rectangle(0, 0, this.Width, this.Height);
-                double dr = 0.48f;
+                double sizeFactor = 0.48f;
 
                 // Spinner text height is 0.48 of the model's button height. For example, a button
                 // 100 pixels high gives h = 48.
-                int h = (int)(dr * (wordClickM.getBtnRect(r, 0).Height));
+                int h = (int)(sizeFactor * (wordClickM.getBtnRect(r, 0).Height));
 
                 /////////// Dictionary spinner /////////
                 spinDictionaryM = FindViewById<Spinner>(Resource.Id.dictSpinner);
@@ -130,7 +130,7 @@ namespace WordClickAndroid
 
 
                 /////////// Start level spinner /////////
-                var qq = new[]
+                var startLevels = new[]
                 {
                     new {index=0,val=WordClick.Model.WordClick.StartLevel.Easy, str="Easy"},
                     new {index=1,val=WordClick.Model.WordClick.StartLevel.Medium, str="Medium"},
@@ -138,11 +138,11 @@ namespace WordClickAndroid
                 };
 
                 spinStartLevelM = FindViewById<Spinner>(Resource.Id.spinStartLevel);
-                MyTextAdapter spinStartLevelAdapter = new MyTextAdapter(wcBaseActivityM, qq.Select(x => x.str).ToList<string>(), h);
+                MyTextAdapter spinStartLevelAdapter = new MyTextAdapter(wcBaseActivityM, startLevels.Select(x => x.str).ToList<string>(), h);
                 spinStartLevelM.Adapter = spinStartLevelAdapter;
                 // Single throws if the saved start level matches none of the three rows or more
                 // than one.
-                spinStartLevelM.SetSelection(qq.Where(x => x.val == settingsM.startLevel).Single().index);
+                spinStartLevelM.SetSelection(startLevels.Where(x => x.val == settingsM.startLevel).Single().index);
 
                 FindViewById(Resource.Id.lblDuel).Visibility = ViewStates.Gone;
                 FindViewById(Resource.Id.btnDuel).Visibility = ViewStates.Gone;
@@ -243,12 +243,12 @@ namespace WordClickAndroid
                 {
                     // This call runs on a pool thread. Every view access is posted back to the UI
                     // thread.
-                    var avO = wordClickM.getAvailableOpponents(false);
+                    var availableOpponents = wordClickM.getAvailableOpponents(false);
                     this.Post(() =>
                     {
                         int j = 0;
                         spinOpponentAdapterM.Clear();
-                        foreach (string str in avO)
+                        foreach (string str in availableOpponents)
                         {
                             spinOpponentAdapterM.Add(str);
                             // If the saved opponent appears more than once, the last match ends up
@@ -320,7 +320,7 @@ namespace WordClickAndroid
         {
             string dictionaryName = getSpinnerMyTextAdapterSelectedText(spinDictionaryM);
             // The position is cast straight to the enum. This only works while the spinner rows
-            // keep the order of the qq table (0, 1, 2).
+            // keep the order of the startLevels table (0, 1, 2).
             WordClick.Model.WordClick.StartLevel startLevelE = (WordClick.Model.WordClick.StartLevel)
                 spinStartLevelM.SelectedItemPosition;
 

@@ -784,76 +784,76 @@ namespace WordClick.Model {
                     case State.WAIT_W:
                         // W and O ask for fixed match indices, so they need at least 2 and 1 extra
                         // matching bricks.
-                        int TWI_15 = wc.selectRandomDemoBrick('W', 1);
-                        if (TWI_15 == -1) {
+                        int wBrickId = wc.selectRandomDemoBrick('W', 1);
+                        if (wBrickId == -1) {
                             break;
                         }
-                        ids.Add(TWI_15);
+                        ids.Add(wBrickId);
                         stateM = State.WAIT_O;
                         break;
                     case State.WAIT_O:
-                        int TWO_14 = wc.selectRandomDemoBrick('O', 0);
-                        if (TWO_14 == -1) {
+                        int oBrickId = wc.selectRandomDemoBrick('O', 0);
+                        if (oBrickId == -1) {
                             break;
                         }
-                        ids.Add(TWO_14);
+                        ids.Add(oBrickId);
                         stateM = State.WAIT_R;
                         break;
                     case State.WAIT_R:
-                        int TWO_16 = wc.selectRandomDemoBrick('R', -1);
-                        if (TWO_16 == -1) {
+                        int rBrickId = wc.selectRandomDemoBrick('R', -1);
+                        if (rBrickId == -1) {
                             break;
                         }
-                        ids.Add(TWO_16);
+                        ids.Add(rBrickId);
                         stateM = State.WAIT_D;
                         break;
                     case State.WAIT_D:
-                        int TWO_17 = wc.selectRandomDemoBrick('D', -1);
-                        if (TWO_17 == -1) {
+                        int dBrickId = wc.selectRandomDemoBrick('D', -1);
+                        if (dBrickId == -1) {
                             break;
                         }
-                        ids.Add(TWO_17);
+                        ids.Add(dBrickId);
                         stateM = State.WAIT_I1;
                         break;
 
                     case State.WAIT_C:
-                        int TWO_22 = wc.selectRandomDemoBrick('C', -1);
-                        if (TWO_22 == -1) {
+                        int cBrickId = wc.selectRandomDemoBrick('C', -1);
+                        if (cBrickId == -1) {
                             break;
                         }
-                        ids.Add(TWO_22);
+                        ids.Add(cBrickId);
                         stateM = State.WAIT_L;
                         break;
                     case State.WAIT_L:
-                        int TWO_20 = wc.selectRandomDemoBrick('L', -1);
-                        if (TWO_20 == -1) {
+                        int lBrickId = wc.selectRandomDemoBrick('L', -1);
+                        if (lBrickId == -1) {
                             break;
                         }
-                        ids.Add(TWO_20);
+                        ids.Add(lBrickId);
                         stateM = State.WAIT_I;
                         break;
                     case State.WAIT_I:
-                        int TWO_19 = wc.selectRandomDemoBrick('I', -1);
-                        if (TWO_19 == -1) {
+                        int iBrickId = wc.selectRandomDemoBrick('I', -1);
+                        if (iBrickId == -1) {
                             break;
                         }
-                        ids.Add(TWO_19);
+                        ids.Add(iBrickId);
                         stateM = State.WAIT_Q;
                         break;
                     case State.WAIT_Q:
-                        int TWO_21 = wc.selectRandomDemoBrick('Q', -1);
-                        if (TWO_21 == -1) {
+                        int qBrickId = wc.selectRandomDemoBrick('Q', -1);
+                        if (qBrickId == -1) {
                             break;
                         }
-                        ids.Add(TWO_21);
+                        ids.Add(qBrickId);
                         stateM = State.WAIT_I2;
                         break;
 
                     case State.WAIT_I1:
                     case State.WAIT_I2:
-                        int BOMB = wc.selectRandomDemoBrick('x', -1);
+                        int timesTwoBrickId = wc.selectRandomDemoBrick('x', -1);
                         // The result is added even when no x2 brick was found, so ids may hold -1.
-                        ids.Add(BOMB);
+                        ids.Add(timesTwoBrickId);
                         stateM = stateM == State.WAIT_I1 ? State.WAIT_WORD_1 : State.WAIT_WORD_2;
                         break;
 

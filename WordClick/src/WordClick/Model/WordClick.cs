@@ -1674,18 +1674,18 @@ namespace WordClick.Model
                 {
                     if (addRow == AddRow.First || (bricks.getMaxBricksInRow() == 1 && addRow == AddRow.Second) || addThree)
                     {
-                        var genrows_bricks = bricks.generateBrickRow(dictionaryM, 
+                        var generatedRow = bricks.generateBrickRow(dictionaryM, 
                              settingsM.opponentName != "--MYSELF--" );
                         // In an online game the new row is only sent. It shows up locally when the
                         // server echoes it back as RUNNING_ROW_ADDED in gameChangedSubscriber, so
                         // both players add it the same way.
                         if (gameType == GameType.Online && onlineGameM.invitee != "--MYSELF--")
                         {
-                            onlineGameM.sendGeneratedRow(genrows_bricks);
+                            onlineGameM.sendGeneratedRow(generatedRow);
                         }
                         else
                         {
-                            bricks.addGeneratedRow(genrows_bricks, now);
+                            bricks.addGeneratedRow(generatedRow, now);
                         }
                     }
                 }
@@ -1694,9 +1694,9 @@ namespace WordClick.Model
                 // ids.
                 if (onlineGameM.getMyRole() == Game.Role.Inviter && settingsM.opponentName != "--MYSELF--")
                 {
-                    var genrows_bricks = bricks.getOwerflowingBricks();
-                    onlineGameM.sendTakenBricks(genrows_bricks, scoreM);
-                    bricks.removeBricksWithMatchingIds(genrows_bricks.Select(x => x.id).ToList());
+                    var overflowingBricks = bricks.getOwerflowingBricks();
+                    onlineGameM.sendTakenBricks(overflowingBricks, scoreM);
+                    bricks.removeBricksWithMatchingIds(overflowingBricks.Select(x => x.id).ToList());
                 }
             }
         }

@@ -53,8 +53,8 @@ namespace PushSharp.ClientSample.MonoForAndroid
                         var sb = new System.Text.StringBuilder();
                         using (var writer = new System.IO.StringWriter(sb))
                         {
-                            var secretSerializer = new Newtonsoft.Json.JsonSerializer();
-                            secretSerializer.Serialize(writer,
+                            var jsonSerializer = new Newtonsoft.Json.JsonSerializer();
+                            jsonSerializer.Serialize(writer,
                                         new PushItemVd
                                         {
                                             deviceId = s_getDeviceId(),
