@@ -289,7 +289,7 @@ namespace WordClickAndroid
                 RelativeLayout.LayoutParams rl1lp = new RelativeLayout.LayoutParams(
                     LayoutParams.FillParent,
                     LayoutParams.FillParent);
-                rl1lp.AddRule(LayoutRules.Below, 666);
+                rl1lp.AddRule(LayoutRules.Below, WcBaseActivity.AdViewId);
 
                 string str = null;
                 using (StreamReader sr = new StreamReader(this.Context.Assets.Open("GameHelp.htm")))

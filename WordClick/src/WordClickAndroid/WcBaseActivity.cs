@@ -181,8 +181,7 @@ namespace WordClickAndroid {
     public override bool DispatchKeyEvent(KeyEvent theEvent) {
 
       KeyEventActions action = theEvent.Action;
-      int code2 = (int)theEvent.KeyCode;
-      switch ((Keycode)code2) {
+      switch (theEvent.KeyCode) {
         case Keycode.VolumeUp:
           if (action == KeyEventActions.Down) {
             volumeM = System.Math.Min(1f, volumeM + (1f / 10));

@@ -111,7 +111,6 @@ namespace WordClick.Model
             }
             catch (Exception a)
             {
-                string er = a.Message;
                 File.Delete(di.outFileNameM);
                 throw a;
             }
@@ -147,7 +146,7 @@ namespace WordClick.Model
             // Score is maxCount / count, rounded and capped at 10, so the most common letter
             // scores 1. Example: max 900 and count 60 gives 15, which is capped to 10. A letter
             // missing from the table throws KeyNotFoundException.
-            return Math.Min(10, (int)Math.Round((double)(maxCountM) / (double)(letterToCountM[Char.ToLower(ch)])));
+            return Math.Min(10, (int)Math.Round((double)(maxCountM) / letterToCountM[Char.ToLower(ch)]));
         }
 
         /// <summary>

@@ -464,11 +464,11 @@ namespace WordClick.Model
                 bricksM.Clear();
                 // A new Brick is needed for every read, because adding the same instance again
                 // would leave every list entry pointing at one object.
-                var brick = new Brick(Brick.Type.CHAR, 'A', 0, -1);
+                var brick = new Brick(Brick.Type.CHAR, 'A', Brick.NO_SCORE, Brick.NO_ID);
                 while (brick.readFromXmlReader(xmlReader))
                 {
                     bricksM.Add(brick);
-                    brick = new Brick(Brick.Type.CHAR, 'A', 0, -1);
+                    brick = new Brick(Brick.Type.CHAR, 'A', Brick.NO_SCORE, Brick.NO_ID);
                 }
             }
         }

@@ -45,7 +45,7 @@ namespace WordClick.Model {
                 // example, type 0, selector 1, width 60, height 80 and 'A' give 4 | 15360 |
                 // 5242880 | 1090519040. The ranges overlap, so different keys can share a hash
                 // code; Equals still tells them apart.
-                return (((int)selectedByM) << 2) | (int)typeM | (((int)value_0_M) << 24) | (heightM << 16) | (widthM << 8);
+                return (((int)selectedByM) << 2) | (int)typeM | (value_0_M << 24) | (heightM << 16) | (widthM << 8);
             }
 
             public override bool Equals(object obj) {
@@ -249,7 +249,7 @@ namespace WordClick.Model {
             Bitmap idImage = null;
             using (Font idFont = new Font(SystemFonts.DefaultFont.FontFamily, emSize, GraphicsUnit.Pixel)) {
                 SizeF sizeTextId = inGr.MeasureString(idStr, idFont);
-                RectangleF idRect = new RectangleF(0, 0, (float)sizeTextId.Width, (float)sizeTextId.Height);
+                RectangleF idRect = new RectangleF(0, 0, sizeTextId.Width, sizeTextId.Height);
                 idImage = new Bitmap((int)Math.Round(idRect.Width), (int)Math.Round(idRect.Height), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 using (Graphics gr = Graphics.FromImage(idImage)) {
                     gr.DrawString(idStr, idFont, SystemBrushes.WindowText, idRect, drawFormatM);
@@ -479,7 +479,7 @@ namespace WordClick.Model {
             List<Brick> ret = new List<Brick>();
             for (int i = 0; i < bricksM.Length; i++) {
                 List<Brick> bricks = bricksM[i];
-                if (bricks.Count >= 7 && !allowToManyRows) {
+                if (bricks.Count >= BRICK_ROWS && !allowToManyRows) {
                     ret = null;
                     break;
                 }
@@ -754,7 +754,7 @@ namespace WordClick.Model {
         public void addOneOrTwoDemoRows(DateTime now, Bricks bricks, double remainingSeconds) {
             // When time is up or a column is full, the board is cleared and the script restarts
             // from STOPPED. Rows are still added afterwards.
-            if (remainingSeconds <= 0 || bricks.getMaxBricksInRow() >= 7) {
+            if (remainingSeconds <= 0 || bricks.getMaxBricksInRow() >= Bricks.BRICK_ROWS) {
                 bricks.clear();
                 stateM = State.STOPPED;
             }

@@ -182,7 +182,7 @@ namespace WordClick.Model
 				Uri uri = new Uri(strUri);
 				try
 				{
-					wc.DownloadString(new Uri(strUri));
+					wc.DownloadString(uri);
 					// Writing settings.pushDisabled raises the settings-changed event when the
 					// value differs.
 					settings.pushDisabled = pushDisabledM = pushDisabled;

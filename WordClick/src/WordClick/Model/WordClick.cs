@@ -580,13 +580,11 @@ namespace WordClick.Model
         /// </summary>
         public void render(Graphics gr, Rectangle sceneRect, DateTime now)
         {
-            Rectangle sceneReallyRect = sceneRect;
-            sceneReallyRect = new Rectangle(sceneRect.Left, sceneRect.Top, sceneRect.Right - sceneRect.Left - 0, sceneRect.Bottom - sceneRect.Top);
-            if (sceneReallyRect.Width <= 0 || sceneReallyRect.Height <= 0)
+            if (sceneRect.Width <= 0 || sceneRect.Height <= 0)
                 return;
             lock (this)
             {
-                renderBg(gr, sceneReallyRect, false);
+                renderBg(gr, sceneRect, false);
                 // Bricks get the real time only in a duel against another player; solo and offline
                 // games pass DateTime.MinValue, so time-based effects in brick rendering stay off.
                 var nowOnline = gameTypeM == GameType.Online && settingsM.opponentName != "--MYSELF--" ? now : DateTime.MinValue;
@@ -600,17 +598,17 @@ namespace WordClick.Model
                         break;
 
                     default:
-                        bricks.render(gr, sceneReallyRect, remainingSecondsM - nextAdvanceSecsM, getLevelAdvanceInterval(), nowOnline, getBtnEmSize(sceneReallyRect),
-				                      getBtnRect(sceneReallyRect, 1));
+                        bricks.render(gr, sceneRect, remainingSecondsM - nextAdvanceSecsM, getLevelAdvanceInterval(), nowOnline, getBtnEmSize(sceneRect),
+				                      getBtnRect(sceneRect, 1));
                         break;
                 }
 
                 // This second pass repaints only the top strip from getHideTopRect over the bricks
                 // drawn just before it. Dropping it lets bricks show through at the top edge.
-                renderBg(gr, sceneReallyRect, true);
+                renderBg(gr, sceneRect, true);
 
-                renderBtn(gr, sceneReallyRect, 0, now, getBtnEmSize(sceneRect));
-                renderBtn(gr, sceneReallyRect, 1, now, getBtnEmSize(sceneRect));
+                renderBtn(gr, sceneRect, 0, now, getBtnEmSize(sceneRect));
+                renderBtn(gr, sceneRect, 1, now, getBtnEmSize(sceneRect));
                 switch (stateM)
                 {
                     case State.STARTUP:
@@ -621,23 +619,23 @@ namespace WordClick.Model
                     case State.SETUP_GAME_REGISTER:
                         break;
                     default:
-                        renderTimeUsedBar(gr, sceneReallyRect, now);
-                        renderSoundOnOff(gr, sceneReallyRect);
-                        renderGameOnOff(gr, sceneReallyRect);
+                        renderTimeUsedBar(gr, sceneRect, now);
+                        renderSoundOnOff(gr, sceneRect);
+                        renderGameOnOff(gr, sceneRect);
                         break;
                 }
 
-                msgBoxMgrM.renderMsg(gr, getMessageRect(sceneReallyRect), getBtnEmSize(sceneReallyRect), now, bricks.lightBlueButton, bricks.lightGreyButton, bricks.lightRedButton);
+                msgBoxMgrM.renderMsg(gr, getMessageRect(sceneRect), getBtnEmSize(sceneRect), now, bricks.lightBlueButton, bricks.lightGreyButton, bricks.lightRedButton);
                 if (stateM == State.FINISHED && scoreM >= highScoreM)
                 {
-                    renderHighScoreAnimation( gr, sceneReallyRect, now);
+                    renderHighScoreAnimation( gr, sceneRect, now);
                 }
             }
 
             // These two run outside the lock and draw into cachedBgM, so what they add shows up
             // from the next frame on.
-            renderVersion(gr, sceneReallyRect);
-            renderWordScore(gr, sceneReallyRect);
+            renderVersion(gr, sceneRect);
+            renderWordScore(gr, sceneRect);
         }
 
         private bool willRerenderWordScore( Rectangle sceneRect, out RectangleF wordScoreRect )
@@ -977,7 +975,7 @@ namespace WordClick.Model
                         }
                         // When a row holds 7 bricks and the next row is under 4 s away, the button
                         // blinks instead, through s_shouldEmphase.
-                        if (bricks.getMaxBricksInRow() == 7 &&
+                        if (bricks.getMaxBricksInRow() == Bricks.BRICK_ROWS &&
                             (nextAdvanceSecsM - remainingSecondsM) < 4.0)
                         {
                             emphase = BtnCacheItem.s_shouldEmphase(remainingSecondsM);
@@ -1081,7 +1079,7 @@ namespace WordClick.Model
                                     System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 using (Graphics gr = Graphics.FromImage(bmp))
                 {
-                    var srcRect = new RectangleF(0, 0, (float)bricks.redButton.Width, (float)bricks.redButton.Height);
+                    var srcRect = new RectangleF(0, 0, bricks.redButton.Width, bricks.redButton.Height);
                     var dstRect = new RectangleF(0, 0, width, height);
                     dstRect = s_getBtnImageRect(dstRect);
                     if (onOff == OffOn.Off)
@@ -1134,7 +1132,7 @@ namespace WordClick.Model
                                     System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                     using (Graphics gr = Graphics.FromImage(bmp))
                     {
-                        var srcRect = new RectangleF(0, 0, (float)bricks.redButton.Width, (float)bricks.redButton.Height);
+                        var srcRect = new RectangleF(0, 0, bricks.redButton.Width, bricks.redButton.Height);
                         var dstRect = new RectangleF(0, 0, width, height);
                         dstRect = s_getBtnImageRect(dstRect);
                         if (pauseRunOn == OffOn.Off)
@@ -1454,7 +1452,7 @@ namespace WordClick.Model
                             }
                             else
                             {
-                                if ((bricks.getMaxBricksInRow() >= 7) && onlineGameM.getMyRole() == Game.Role.Inviter)
+                                if ((bricks.getMaxBricksInRow() >= Bricks.BRICK_ROWS) && onlineGameM.getMyRole() == Game.Role.Inviter)
                                 {
                                     finished = true;
                                 }
