@@ -121,18 +121,18 @@ namespace WordClickAndroid
                 opponentsAutocompleteM.AddTextChangedListener(autocompleteTextWhatcherM);
 
                 // Multifinish
-                List<string> multiFnAreas = new List<string>();
-                int[] mfInts = settingsM.getMultiFinishScoreChoices();
+                List<string> multiFinishScoreTexts = new List<string>();
+                int[] multiFinishScoreChoices = settingsM.getMultiFinishScoreChoices();
                 // -1 means the saved score is not among the choices, in which case the first entry
                 // is selected.
                 int defaultMfSel = -1;
-                for (int i = 0; i < mfInts.Length; i++)
+                for (int i = 0; i < multiFinishScoreChoices.Length; i++)
                 {
-                    multiFnAreas.Add(mfInts[i].ToString());
-                    if (settingsM.multiFinishScore == mfInts[i])
+                    multiFinishScoreTexts.Add(multiFinishScoreChoices[i].ToString());
+                    if (settingsM.multiFinishScore == multiFinishScoreChoices[i])
                         defaultMfSel = i;
                 }
-                spinMultiFinishScoreAdapterM = new MyTextAdapter(wcBaseActivityM, multiFnAreas, spinnerFontSize);
+                spinMultiFinishScoreAdapterM = new MyTextAdapter(wcBaseActivityM, multiFinishScoreTexts, spinnerFontSize);
                 spinMultiFinishScoreM.Adapter = spinMultiFinishScoreAdapterM;
                 spinMultiFinishScoreM.SetSelection(defaultMfSel != -1 ? defaultMfSel : 0);
                 // The finish score can be changed only in online games.

@@ -150,25 +150,25 @@ namespace WordClickAndroid
                 spinMultiFinishScoreM = FindViewById<Spinner>(Resource.Id.spinMultiFinishScore);
                 spinMultiFinishScoreM.Enabled = wordClickM.gameType == WordClick.Model.WordClick.GameType.Online;
 
-                List<string> qqq = new List<string>();
+                List<string> multiFinishScoreTexts = new List<string>();
 
-                int[] qqqq = settingsM.getMultiFinishScoreChoices();
+                int[] multiFinishScoreChoices = settingsM.getMultiFinishScoreChoices();
 
-                // If the saved finish score is not one of the choices, val stays 0 and the first
-                // choice is used.
-                int val = 0;
-                for (int j = 0; j < qqqq.Length; j++)
+                // If the saved finish score is not one of the choices, multiFinishScoreIndex stays 0
+                // and the first choice is used.
+                int multiFinishScoreIndex = 0;
+                for (int j = 0; j < multiFinishScoreChoices.Length; j++)
                 {
-                    qqq.Add(qqqq[j].ToString());
-                    if (settingsM.multiFinishScore == qqqq[j])
+                    multiFinishScoreTexts.Add(multiFinishScoreChoices[j].ToString());
+                    if (settingsM.multiFinishScore == multiFinishScoreChoices[j])
                     {
-                        val = j;
+                        multiFinishScoreIndex = j;
                     }
                 }
-                spinMultiFinishScoreAdapterM = new MyTextAdapter(wcBaseActivityM, qqq, h);
+                spinMultiFinishScoreAdapterM = new MyTextAdapter(wcBaseActivityM, multiFinishScoreTexts, h);
 
                 spinMultiFinishScoreM.Adapter = spinMultiFinishScoreAdapterM;
-                spinMultiFinishScoreM.SetSelection(val);
+                spinMultiFinishScoreM.SetSelection(multiFinishScoreIndex);
                 spinOpponentM = FindViewById<Spinner>(Resource.Id.spinOpponent);
                 FindViewById<TextView>(Resource.Id.twOpponent).Enabled = wordClickM.gameType == WordClick.Model.WordClick.GameType.Online;
                 FindViewById<TextView>(Resource.Id.twFinishScore).Enabled = 
